@@ -1,0 +1,10 @@
+namespace DormeLia.DependancyInterfaces
+{
+    /// <summary>
+    /// Loads a bundled HTML page by file name so shared code can show local pages.
+    /// </summary>
+    public interface ILocalWebView
+    {
+        string GetHtml(string file);
+    }
+}

@@ -1,0 +1,12 @@
+namespace DormeLia.Common.Model
+{
+    /// <summary>
+    /// Severity levels for app messages.
+    /// </summary>
+    public enum AppMessagetype
+    {
+        Error,
+        Warning,
+        Information
+    }
+}
