@@ -12,6 +12,12 @@ namespace DormeLia.Common
         Walking = 3,
         Running = 4,
         OnBicycle = 5,
-        InVehicle = 6
+        InVehicle = 6,
+        IcStill = Still,
+        IcOnFoot = OnFoot,
+        IcOnRun = Running,
+        IcOnBicycle = OnBicycle,
+        IcInVehicle = InVehicle,
+        Driving = InVehicle
     }
 }

@@ -7,6 +7,11 @@ namespace DormeLia.Common
     {
         notCallable = 0,
         On = 1,
-        Off = 2
+        Off = 2,
+        NotDefind = notCallable,
+        NotOptimized = On,
+        NotNeverCharging = On,
+        Optimized = Off,
+        Settings = 3
     }
 }

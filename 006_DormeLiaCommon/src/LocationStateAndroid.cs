@@ -7,6 +7,14 @@ namespace DormeLia.Common
     {
         Authorized = 0,
         Denied = 1,
-        DeniedDontAskAgain = 2
+        DeniedDontAskAgain = 2,
+        Allowed = Authorized,
+        Granted = Authorized,
+        Ok = Authorized,
+        BackgroundLocationIfNeeded = Authorized,
+        NotAvaible = Authorized,
+        Blocked = DeniedDontAskAgain,
+        NotAsked = 3,
+        NotGranted = NotAsked
     }
 }

@@ -8,6 +8,14 @@ namespace DormeLia.Common
         Authorized = 0,
         Denied = 1,
         DeniedDontAskAgain = 2,
-        BackGroundPermissionMissing = 3
+        BackGroundPermissionMissing = 3,
+        AllPermissionsGranted = Authorized,
+        LocationOk = Authorized,
+        SetForeground = Authorized,
+        NoBackgroundPermission = BackGroundPermissionMissing,
+        SetBackground = BackGroundPermissionMissing,
+        LocationAlways = Denied,
+        NoLocationPermission = 4,
+        NotSet = NoLocationPermission
     }
 }

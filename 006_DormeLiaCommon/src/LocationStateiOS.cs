@@ -9,6 +9,10 @@ namespace DormeLia.Common
         AuthorizedAlways = 1,
         AuthorizedWhenInUse = 2,
         Denied = 3,
-        Restricted = 4
+        Restricted = 4,
+        Always = AuthorizedAlways,
+        AlwaysGranted = AuthorizedAlways,
+        Whenintuse = AuthorizedWhenInUse,
+        NotGranted = Denied
     }
 }

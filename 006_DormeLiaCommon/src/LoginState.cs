@@ -10,6 +10,21 @@ namespace DormeLia.Common
         Failed = 0,
         SuccessUser = 1,
         SuccessAdmin = 2,
-        DataOnly = 3
+        DataOnly = 3,
+        NONETWORK = NoConnection,
+        NoneInternet = NoConnection,
+        NOUSER = Failed,
+        TokenFalse = Failed,
+        NotLoggedIn = Failed,
+        ACTIVE = SuccessUser,
+        Admin = SuccessAdmin,
+        INACTIVE = 4,
+        PasswordMust = 5,
+        LoggedIn = 6,
+        InTracking = 7,
+        Offline = 8,
+        ISREGISTRATED = 9,
+        RequestFailed = -3,
+        Unknown = -4
     }
 }

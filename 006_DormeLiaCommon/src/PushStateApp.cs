@@ -7,6 +7,10 @@ namespace DormeLia.Common
     {
         NotDetermined = 0,
         Authorized = 1,
-        Denied = 2
+        Denied = 2,
+        Allowed = Authorized,
+        Set = Authorized,
+        Blocked = Denied,
+        NotGranted = Denied
     }
 }

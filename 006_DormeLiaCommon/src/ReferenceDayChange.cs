@@ -7,6 +7,11 @@ namespace DormeLia.Common
     {
         No = 0,
         ShowNewReferenceDay = 1,
-        ShowNoReferenceDayLeftScreen = 2
+        ShowNoReferenceDayLeftScreen = 2,
+        None = No,
+        NoChange = No,
+        Show = ShowNewReferenceDay,
+        ZeroLeft = ShowNoReferenceDayLeftScreen,
+        Hide = ShowNoReferenceDayLeftScreen
     }
 }

@@ -8,6 +8,12 @@ namespace DormeLia.Common
         no = 0,
         sm = 1,
         lool = 2,
-        pie = 3
+        pie = 3,
+        SamsungNormal = sm,
+        DeviceCare = sm,
+        SamsungMayIgnore = lool,
+        LoolCare = lool,
+        Undefined = no,
+        OptimizerApp = 4
     }
 }

@@ -9,6 +9,11 @@ namespace DormeLia.Common
         NoUpload = 1,
         DailyUpload = 2,
         ThreeDaysUpload = 3,
-        FullUpload = 4
+        FullUpload = 4,
+        noNetwork = NoConnection,
+        INTERVAL_SKIP = NoUpload,
+        dailyUpload = DailyUpload,
+        simpleThreeDaysUpload = ThreeDaysUpload,
+        fullUpload = FullUpload
     }
 }

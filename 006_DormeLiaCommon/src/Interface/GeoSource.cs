@@ -10,6 +10,8 @@ namespace DormeLia.Common.Interface
         Beacon = 2,
         Geofence = 3,
         VisitedPlaces = 4,
-        JobScheduler = 5
+        JobScheduler = 5,
+        Android = 6,
+        IOS = 7
     }
 }
