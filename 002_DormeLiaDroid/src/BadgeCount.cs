@@ -1,4 +1,7 @@
 using DormeLia.DependancyInterfaces;
+using DormeLia.Droid;
+
+[assembly: Xamarin.Forms.Dependency(typeof(BadgeCount))]
 
 namespace DormeLia.Droid
 {

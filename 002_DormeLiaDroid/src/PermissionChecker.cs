@@ -328,5 +328,31 @@ namespace DormeLia.Droid
         {
             Helper.HuaweiOpenStartOptimizer();
         }
+
+        /// <summary>
+        /// The iOS members of the shared interface; on Android the motion state comes from the
+        /// method above and the location events are not used.
+        /// </summary>
+        LocationStateiOS IPermissionChecker.IsMotionPermissionGrantediOS => IsMotionPermissionGrantediOS();
+
+        public void RequestLocationWhenInUse(bool startService = true)
+        {
+            RequestLocationPermission(startService);
+        }
+
+        public BluetoothStateApp NeedsBluetoothPermission()
+        {
+            return CheckBluetoothPermission() ? BluetoothStateApp.Authorized : BluetoothStateApp.NotDetermined;
+        }
+
+        public void AddLocationEvent(WalkthroughiOSViewModel vm)
+        {
+
+        }
+
+        public void RemoveLocationEvent(WalkthroughiOSViewModel vm)
+        {
+
+        }
     }
 }
