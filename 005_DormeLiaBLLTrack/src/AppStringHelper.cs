@@ -70,13 +70,11 @@ namespace DormeLia.BLL_Track
 
         private static async Task RemoveAppStringsFromDbAsync(List<AppString> iAppStrings, List<AppString> dblist)
         {
-            // A row is deleted when no input entry matches both its Id and Language. Deletion goes
-            // by Id alone, so removing one language of an Id can delete other languages of that Id
-            // that are still wanted.
-            var deletelist = dblist.Where(appstring => iAppStrings.All(f => f.Id != appstring.Id || (f.Id == appstring.Id && f.Language != appstring.Language))).Select(appstring => appstring.Id).ToList();
+            // A row is deleted when no input entry matches both its Id and Language.
+            var deletelist = dblist.Where(appstring => iAppStrings.All(f => f.Id != appstring.Id || (f.Id == appstring.Id && f.Language != appstring.Language))).ToList();
             foreach (var s in deletelist)
             {
-                await DbHandler.DeleteAppString(s);
+                await DbHandler.DeleteAppString(s.Id, s.Language);
             }
         }
 

@@ -1012,11 +1012,11 @@ namespace DormeLia.BLL_Track
                 return null;
             }
         }
-        public static async Task DeleteAppString(string id)
+        public static async Task DeleteAppString(string id, string language)
         {
             try
             {
-                await _dbCon.DeleteAppString(id);
+                await _dbCon.DeleteAppString(id, language);
             }
             catch (SQLiteException sqlEx)
             {

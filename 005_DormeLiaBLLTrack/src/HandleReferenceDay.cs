@@ -154,9 +154,7 @@ namespace DormeLia.BLL_Track
                     user.ProjectState = ProjectStep.ActivityCheckSuitable;
                 user.CurrentReferenceDay = newReferenceDay.Date;
 
-                // Reads Login.AppUser rather than the user parameter, so this throws when no user
-                // is logged in.
-                System.Console.WriteLine(Login.AppUser.ReferenceDayChangeShow);
+                System.Console.WriteLine(user.ReferenceDayChangeShow);
                 return user;
             }
             else

@@ -139,15 +139,14 @@ namespace DormeLia.BLL_Track
         }
         private static async Task UpdateGeofencingZonesInDbAsync(List<GeoRegion> igeoregions, List<GeoRegion> dblist)
         {
-            // Because of the parentheses, a stored row with an empty identifier or different
-            // coordinates matches every server region, not only the one with the same id; rows are
-            // then reloaded by id, so the extra matches just rewrite current values.
+            // A stored row with the same id and other accuracy, questionnaire, coordinates or an
+            // empty identifier marks the server region for update.
             List<GeoRegion> updateList = igeoregions
-                .Where(nb => dblist.Any(f => (f.Id == nb.Id
+                .Where(nb => dblist.Any(f => f.Id == nb.Id
                 && (f.DesiredAccuracy != nb.DesiredAccuracy
-                    || f.QuestionnaireId != nb.QuestionnaireId))
+                    || f.QuestionnaireId != nb.QuestionnaireId
                     || string.IsNullOrEmpty(f.Identifier)
-                        || f.Latitude != nb.Latitude || f.Longitude != nb.Longitude)).ToList();
+                        || f.Latitude != nb.Latitude || f.Longitude != nb.Longitude))).ToList();
 
             foreach (var item in updateList)
             {

@@ -130,9 +130,9 @@ namespace DormeLia.DAL
             await ExecuteAsync("Delete from Questionnaire where Id <= ?", id);
         }
 
-        public async Task DeleteAppString(string id)
+        public async Task DeleteAppString(string id, string language)
         {
-            await ExecuteAsync("Delete from AppString where Id <= ?", id);
+            await ExecuteAsync("Delete from AppString where Id = ? and Language = ?", id, language);
         }
 
         public async Task DeleteDailyPoints(DateTime date)

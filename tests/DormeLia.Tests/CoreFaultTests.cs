@@ -1,0 +1,99 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using DormeLia.BLL_Track;
+using DormeLia.Common;
+using DormeLia.Common.Model;
+using Xunit;
+
+namespace DormeLia.Tests
+{
+    /// <summary>
+    /// Faults found in the rules the core jobs rest on, each seen to give a wrong result before
+    /// its mend.
+    /// </summary>
+    public class CoreFaultTests
+    {
+        /// <summary>
+        /// DbConnection.DeleteAppString compared Id with "&lt;=", so dropping one string (or one
+        /// language of it) deleted every string whose id sorts before it, in every language.
+        /// </summary>
+        [Fact]
+        public async Task AppStringRefresh_DropsOnlyTheAbsentIdAndLanguage()
+        {
+            await CoreTests.Clear<AppString>();
+            var all = new List<AppString>
+            {
+                new AppString { Id = "DataProtectionUrl", Language = "de", Text = "dp-de" },
+                new AppString { Id = "FaqUrlAndroid", Language = "de", Text = "faq-de" },
+                new AppString { Id = "InfoUrl", Language = "de", Text = "info-de" },
+                new AppString { Id = "InfoUrl", Language = "en", Text = "info-en" },
+                new AppString { Id = "ValidationUrl", Language = "de", Text = "val-de" },
+            };
+            await AppStringHelper.RefreshDbAppString(all);
+
+            // The server drops English InfoUrl and ValidationUrl; the rest must stay.
+            await AppStringHelper.RefreshDbAppString(all.Take(3).Select(s => new AppString { Id = s.Id, Language = s.Language, Text = s.Text }).ToList());
+
+            Assert.Equal(new[] { "DataProtectionUrl:de", "FaqUrlAndroid:de", "InfoUrl:de" },
+                CoreTests.Rows<AppString>().Select(s => s.Id + ":" + s.Language).OrderBy(s => s));
+            Assert.Equal("info-de", await AppStringHelper.GetTextStringAsync("InfoUrl", "en"));
+        }
+
+        /// <summary>
+        /// SetNewReferenceDay logged Login.AppUser's flag instead of its user's, so it threw for a
+        /// user passed in while none is loaded.
+        /// </summary>
+        [Fact]
+        public void SetNewReferenceDay_WorksOnTheGivenUser()
+        {
+            var loaded = Login.AppUser;
+            try
+            {
+                Login.AppUser = null;
+                var user = new User
+                {
+                    ProjectState = ProjectStep.NoAlternative,
+                    CurrentReferenceDay = DateTime.Now.Date.AddDays(-3),
+                    ReferenceDays = new List<ReferenceDate> { new ReferenceDate { ReferenceId = 1, Date = DateTime.Now.Date.AddDays(4) } },
+                };
+
+                var result = HandleReferenceDay.SetNewReferenceDay(user, true);
+
+                Assert.Equal(DateTime.Now.Date.AddDays(4), result.CurrentReferenceDay);
+                Assert.Equal(ProjectStep.ActivityCheckSuitable, result.ProjectState);
+                Assert.Equal(ReferenceDayChange.Show, result.ReferenceDayChangeShow);
+            }
+            finally
+            {
+                Login.AppUser = loaded;
+            }
+        }
+
+        /// <summary>
+        /// LocationHelper's update filter lacked parentheses, so with two zones at different
+        /// places every zone counted as changed and an unchanged list raised ValueChanged.
+        /// </summary>
+        [Fact]
+        public async Task GeoZoneRefresh_UnchangedList_RaisesNoChange()
+        {
+            await CoreTests.Clear<GeoRegion>();
+            List<GeoRegion> Zones() => new List<GeoRegion>
+            {
+                new GeoRegion { Id = 1, Latitude = 52.5, Longitude = 13.4, DesiredAccuracy = 100 },
+                new GeoRegion { Id = 2, Latitude = 48.1, Longitude = 11.6, DesiredAccuracy = 100 },
+            };
+            await LocationHelper.RefreshDbGeofencingZones(Zones());
+            LocationHelper.ValueChanged = false;
+
+            await LocationHelper.RefreshDbGeofencingZones(Zones());
+            Assert.False(LocationHelper.ValueChanged);
+
+            var moved = Zones();
+            moved[1].Longitude = 11.7;
+            await LocationHelper.RefreshDbGeofencingZones(moved);
+            Assert.True(LocationHelper.ValueChanged);
+        }
+    }
+}
