@@ -24,6 +24,8 @@ namespace DormeLia.Tests
             Environment.SetEnvironmentVariable("HOME", home);
             DataFolder = Path.Combine(home, "Documents");
             Directory.CreateDirectory(DataFolder);
+            // Before any test: ApiConnection reads settings.json once per process.
+            TestServer.ChoosePort();
         }
     }
 }
