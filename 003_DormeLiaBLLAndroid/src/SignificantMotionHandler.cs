@@ -3,7 +3,7 @@ using Android.Content;
 using Android.Hardware;
 using DormeLia.BLL_Android.Receiver;
 using DormeLia.BLL_Track;
-using DormeLia.BLL_Track.Login;
+using static DormeLia.BLL_Track.Login;
 using DormeLia.Common;
 using DormeLia.Common.Model;
 
