@@ -675,8 +675,9 @@ namespace DormeLia.BLL_Track
         {
             try
             {
-                // Take(take) returns the oldest take points. A value of zero gives an empty list.
-                var geoPoints = await _dbCon.Table<GeoPoint>().OrderBy(x => x.GeoDate).Take(take).ToListAsync();
+                // Take(take) returns the first take points by Id, the order the upload's Id <= max
+                // deletion relies on. A value of zero gives an empty list.
+                var geoPoints = await _dbCon.Table<GeoPoint>().OrderBy(x => x.Id).Take(take).ToListAsync();
                 return geoPoints;
             }
             catch (SQLiteException sqlEx)
@@ -701,10 +702,9 @@ namespace DormeLia.BLL_Track
         {
             try
             {
-                // Messages are read oldest first, so a batch followed by
-                // DeleteAppMessageInfos(maxId) removes what was read, as long as ids grow with
-                // time.
-                var geoPoints = await _dbCon.Table<AppMessageInfo>().OrderBy(x => x.Messagetime).Take(take).ToListAsync();
+                // Messages are read by Id, so a batch followed by DeleteAppMessageInfos(maxId)
+                // removes what was read.
+                var geoPoints = await _dbCon.Table<AppMessageInfo>().OrderBy(x => x.Id).Take(take).ToListAsync();
                 return geoPoints;
             }
             catch (SQLiteException sqlEx)
@@ -727,8 +727,8 @@ namespace DormeLia.BLL_Track
         {
             try
             {
-                // The oldest pings come first by PingDate, capped at take rows.
-                var geoPoints = await _dbCon.Table<GeofencePing>().OrderBy(x => x.PingDate).Take(take).ToListAsync();
+                // The first pings by Id, capped at take rows.
+                var geoPoints = await _dbCon.Table<GeofencePing>().OrderBy(x => x.Id).Take(take).ToListAsync();
                 return geoPoints;
             }
             catch (SQLiteException sqlEx)
@@ -751,8 +751,8 @@ namespace DormeLia.BLL_Track
         {
             try
             {
-                // The oldest pings come first by PingDate, capped at take rows.
-                var geoPoints = await _dbCon.Table<BeaconPing>().OrderBy(x => x.PingDate).Take(take).ToListAsync();
+                // The first pings by Id, capped at take rows.
+                var geoPoints = await _dbCon.Table<BeaconPing>().OrderBy(x => x.Id).Take(take).ToListAsync();
                 return geoPoints;
             }
             catch (SQLiteException sqlEx)
@@ -775,8 +775,8 @@ namespace DormeLia.BLL_Track
         {
             try
             {
-                // The oldest activities come first by ActivityDate, capped at take rows.
-                var geoPoints = await _dbCon.Table<MotionActivity>().OrderBy(x => x.ActivityDate).Take(take).ToListAsync();
+                // The first activities by Id, capped at take rows.
+                var geoPoints = await _dbCon.Table<MotionActivity>().OrderBy(x => x.Id).Take(take).ToListAsync();
                 return geoPoints;
             }
             catch (SQLiteException sqlEx)
@@ -1195,8 +1195,8 @@ namespace DormeLia.BLL_Track
         {
             try
             {
-                // Rows are ordered by Id, which is insertion order, not by a timestamp like the
-                // other batch reads. The log tag below says GetMotionActivityAsync.
+                // Rows are ordered by Id, which is insertion order, like the other batch reads.
+                // The log tag below says GetMotionActivityAsync.
                 var geoPoints = await _dbCon.Table<Accelerometer>().OrderBy(x => x.Id).Take(take).ToListAsync();
                 return geoPoints;
             }

@@ -26,6 +26,8 @@ namespace DormeLia.BLL_Track
                     if (resetState)
                     {
                         AppUser.Login = Common.LoginState.NotLoggedIn;
+                        // A typed sign-in asks for a new token, so a cached one can't vouch for it.
+                        ApiConnection.BearerToken = string.Empty;
                     }
                     if (string.IsNullOrEmpty(username) || string.IsNullOrEmpty(password))
                     {
@@ -36,10 +38,11 @@ namespace DormeLia.BLL_Track
                     AppUser.Username = username;
                     AppUser.Password = password;
 
-                    // A null result or a NotLoggedIn state from the backend keeps the local
-                    // AppUser and does not store the supplied credentials to the database.
+                    // A null result or a NotLoggedIn state from the backend, or a typed sign-in
+                    // without network, keeps the local AppUser and does not store the supplied
+                    // credentials to the database.
                     var user = await ApiDataHandler.LoginAsync(AppUser);
-                    if (user == null || user.Login == Common.LoginState.NotLoggedIn)
+                    if (user == null || user.Login == Common.LoginState.NotLoggedIn || (resetState && user.Login == Common.LoginState.NONETWORK))
                     {
                         _loginIsRunning = false;
                         return AppUser;
