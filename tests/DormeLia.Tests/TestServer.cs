@@ -13,7 +13,7 @@ namespace DormeLia.Tests
     /// The study server replacement (stubs/ApiServer) for this test process, on a free loopback
     /// port. The port is chosen and written into the output's Assets/settings.json by TestApp's
     /// module initializer, before ApiConnection can read and cache that file; the server itself
-    /// starts on the first EnsureStartedAsync and ends with the process.
+    /// starts in this process on the first EnsureStartedAsync, so it ends with the process.
     /// </summary>
     public static class TestServer
     {
@@ -71,7 +71,6 @@ namespace DormeLia.Tests
             var app = ServerApp.Create(new[] { "--urls", BaseUrl });
             await app.StartAsync();
             Store = app.Services.GetRequiredService<StudyStore>();
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => app.StopAsync().Wait(TimeSpan.FromSeconds(2));
         }
     }
 }
