@@ -12,6 +12,7 @@ using Sentry;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Application = Xamarin.Forms.Application;
+using Device = Xamarin.Forms.Device;
 
 namespace DormeLia
 {

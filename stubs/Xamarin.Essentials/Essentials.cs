@@ -1,7 +1,7 @@
 // Stand-in for Xamarin.Essentials, whose net10.0 build throws for everything the
 // app uses: only the members the app calls. The network state is the phone's
 // (settable by the host); app package files are read from the Assets folder
-// beside the program.
+// beside the program. Browser and Clipboard keep what the app gave them for the host.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -22,5 +22,45 @@ namespace Xamarin.Essentials
     {
         public static Task<Stream> OpenAppPackageFileAsync(string filename) =>
             Task.FromResult<Stream>(File.OpenRead(Path.Combine(AppContext.BaseDirectory, "Assets", filename)));
+    }
+
+    /// <summary>
+    /// The phone's Android release (Android 13 goes with API level 33); the host may set it.
+    /// </summary>
+    public static class DeviceInfo
+    {
+        public static Version Version { get; set; } = new Version(13, 0);
+    }
+
+    /// <summary>
+    /// The phone has no browser: each address the app opens is kept and announced to the host.
+    /// </summary>
+    public static class Browser
+    {
+        public static event Action<Uri> Opened;
+        public static Uri LastOpened { get; private set; }
+
+        public static Task OpenAsync(string uri)
+        {
+            LastOpened = new Uri(uri);
+            Opened?.Invoke(LastOpened);
+            return Task.CompletedTask;
+        }
+    }
+
+    /// <summary>
+    /// The phone's clipboard: the text last copied, announced to the host.
+    /// </summary>
+    public static class Clipboard
+    {
+        public static event Action<string> TextSet;
+        public static string Text { get; private set; }
+
+        public static Task SetTextAsync(string text)
+        {
+            Text = text;
+            TextSet?.Invoke(text);
+            return Task.CompletedTask;
+        }
     }
 }

@@ -17,7 +17,7 @@ namespace DormeLia.DependancyInterfaces
         /// <summary>
         /// The flag decides whether tracking is started once permission is granted.
         /// </summary>
-        void RequestLocationPermission(bool startService);
+        void RequestLocationPermission(bool startService = true);
         void RequestLocationPermissionAndroidBackground();
         void RequestLocationWhenInUse(bool startService = true);
         void CheckGeneralLocationSettings();

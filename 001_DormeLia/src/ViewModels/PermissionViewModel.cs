@@ -1,5 +1,6 @@
 using System;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 using DormeLia.Views;
 using DormeLia.BLL_Track;
 using DormeLia.Resx;

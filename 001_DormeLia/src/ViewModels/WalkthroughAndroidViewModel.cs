@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using DormeLia.BLL_Track;
-using DormeLia.BLL_Track.Login;
+using static DormeLia.BLL_Track.Login;
 using DormeLia.Common;
 using DormeLia.DependancyInterfaces;
 using DormeLia.Resx;
