@@ -81,13 +81,17 @@ namespace DormeLia.BLL_Android
                 {
                     _geofencingClient.RemoveGeofences(removed);
                 }
+                // Fences already set stay as they are, since setting one again would report its
+                // entry again; all are set anew when a zone changed on the server.
+                var added = LocationHelper.ValueChanged ? fences : fences.Where(x => !_zoneIds.Contains(x.RequestId)).ToList();
+                LocationHelper.ValueChanged = false;
                 _zoneIds = ids;
 
-                if (fences.Count > 0)
+                if (added.Count > 0)
                 {
                     var request = new GeofencingRequest.Builder()
                         .SetInitialTrigger(GeofencingRequest.InitialTriggerEnter)
-                        .AddGeofences(fences)
+                        .AddGeofences(added)
                         .Build();
                     _geofencingClient.AddGeofences(request, GetPendingIntent(context));
                 }

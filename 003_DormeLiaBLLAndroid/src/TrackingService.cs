@@ -385,7 +385,7 @@ namespace DormeLia.BLL_Android
                 _smallestDisplacement = value;
             }
         }
-        public static int Priority { get; set; }
+        public static int Priority { get; set; } = LocationRequest.PriorityHighAccuracy;
 
         public override void OnCreate()
         {
