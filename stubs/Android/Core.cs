@@ -79,7 +79,6 @@ namespace Android.OS
         public void Put(string key, object value) { lock (_values) _values[key] = value; }
         public object Get(string key) { lock (_values) return _values.TryGetValue(key, out var v) ? v : null; }
         public string GetString(string key) => Get(key) as string;
-        public bool ContainsKey(string key) { lock (_values) return _values.ContainsKey(key); }
         internal void PutAll(Bundle other) { if (other != null) lock (other._values) foreach (var kv in other._values) Put(kv.Key, kv.Value); }
     }
 

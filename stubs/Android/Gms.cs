@@ -361,7 +361,6 @@ namespace Android.Gms.Location
     {
         internal const string Extra = "com.google.android.location.intent.extra.geofence";
         public bool HasError => false;
-        public int ErrorCode => 0;
         public int GeofenceTransition { get; internal set; }
         public IList<IGeofence> TriggeringGeofences { get; internal set; }
         public Location TriggeringLocation { get; internal set; }
@@ -400,16 +399,6 @@ namespace Android.Gms.Location
             {
                 Fences.RemoveAll(f => requestIds.Contains(f.Fence.RequestId));
                 Inside.RemoveWhere(requestIds.Contains);
-            }
-            return PlayTask.Done();
-        }
-
-        public Task RemoveGeofences(PendingIntent intent)
-        {
-            lock (Fences)
-            {
-                foreach (var f in Fences.Where(f => f.Intent == intent)) Inside.Remove(f.Fence.RequestId);
-                Fences.RemoveAll(f => f.Intent == intent);
             }
             return PlayTask.Done();
         }

@@ -14,6 +14,7 @@ using DormeLia.BLL_Android.Receiver;
 using DormeLia.BLL_APIServices;
 using DormeLia.BLL_Track;
 using DormeLia.Common;
+using DormeLia.Common.Interface;
 using DormeLia.Common.Model;
 using SQLite;
 using Xamarin.Essentials;
@@ -218,6 +219,68 @@ namespace DormeLia.Tests
 
             var ping = await WaitForRow<BeaconPing>(p => p.Minor == 2);
             Assert.Equal((BeaconPingType.Enter, 2, 100, 101, BeaconUuid), (ping.Type, ping.BeaconId, ping.Major, ping.UserId, ping.Uuid));
+        }
+
+        [Fact]
+        public async Task StillTransition_AppliesStillParametersAndSetsAHelperZoneAroundTheFix()
+        {
+            var context = await FreshPhoneAsync();
+            await TrackingStarter.StartServices(true, context);
+            Phone.SendLocation(new Location(47.3600, 8.5300) { Accuracy = 10 });
+
+            Phone.SendActivityTransition(DetectedActivity.Still, ActivityTransition.ActivityTransitionEnter);
+
+            await WaitFor(() => Phone.Geofencing.Fences.Any(f => f.Fence.RequestId.StartsWith(GeofencingHandler.HelperZonePrefix)), "the helper zone");
+            var helper = Phone.Geofencing.Fences.Single(f => f.Fence.RequestId.StartsWith(GeofencingHandler.HelperZonePrefix)).Fence;
+            Assert.Equal((47.36, 8.53, Geofence.GeofenceTransitionExit), (helper.Latitude, helper.Longitude, helper.TransitionTypes));
+            var still = await DbHandler.GetLocationParameterAsync(ActivityType.Still);
+            Assert.Equal((still.Interval, still.Priority), (TrackingService.LocRequest.Interval, TrackingService.LocRequest.Priority));
+            Assert.True(TrackingService.IsStationary);
+        }
+
+        [Fact]
+        public async Task SignificantMotion_AsksForAFixThatIsStored()
+        {
+            var context = await FreshPhoneAsync();
+            await TrackingStarter.StartServices(true, context);
+
+            Assert.Equal(1, Phone.TriggerSignificantMotion());
+            Phone.SendLocation(new Location(47.3650, 8.5350) { Accuracy = 12 });
+
+            await WaitForRow<GeoPoint>(p => p.InputSource == GeoSource.Android && p.Latitude == 47.365);
+            Assert.Equal(0, Phone.TriggerSignificantMotion());
+        }
+
+        [Theory]
+        [InlineData(33, false, false)]
+        [InlineData(33, true, true)]
+        [InlineData(28, false, true)]
+        public async Task ActivityRecognition_NeedsTheMotionPermissionFromApi29(int sdk, bool motionGranted, bool recognising)
+        {
+            var context = await FreshPhoneAsync();
+            Android.OS.Build.VERSION.SdkInt = (Android.OS.BuildVersionCodes)sdk;
+            Phone.SetPermission(Manifest.Permission.ActivityRecognition, motionGranted);
+
+            await TrackingStarter.StartServices(true, context);
+
+            Assert.Equal(recognising, ActivityRecognitionClient.TransitionRequests.Count == 1);
+            Assert.Equal(recognising, Phone.SensorManager.TriggerListeners.Count == 1);
+            Assert.Single(Phone.FusedLocation.Requests);
+        }
+
+        [Fact]
+        public async Task ForegroundNotificationTap_OpensTheAppAndRestartsStoppedTracking()
+        {
+            var context = await FreshPhoneAsync();
+            await TrackingStarter.StartServices(true, context);
+            var tap = ((Service)Phone.Services[typeof(TrackingService)]).ForegroundNotification.ContentIntent;
+            Assert.True(context.StopService(new Intent(context, typeof(TrackingService))));
+            TrackingStarter.LastRun = DateTime.Now.AddMinutes(-3);
+
+            tap.Send();
+
+            Assert.Equal("android.intent.action.MAIN", Assert.Single(Phone.StartedActivities).Action);
+            await WaitFor(() => TrackingService.IsServiceRunning && Phone.Services.ContainsKey(typeof(TrackingService)), "tracking again");
         }
 
         [Fact]

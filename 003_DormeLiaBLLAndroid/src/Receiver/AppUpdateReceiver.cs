@@ -7,10 +7,9 @@ namespace DormeLia.BLL_Android.Receiver
 {
     /// <summary>
     /// After an app update (MY_PACKAGE_REPLACED) or a restart the services are started again, as
-    /// RestartReceiver does.
+    /// RestartReceiver does. MainActivity registers it for both broadcasts.
     /// </summary>
     [BroadcastReceiver(Exported = true)]
-    [IntentFilter(new[] { "android.intent.action.MY_PACKAGE_REPLACED" })]
     public class AppUpdateReceiver : BroadcastReceiver
     {
         public override async void OnReceive(Context context, Intent intent)
