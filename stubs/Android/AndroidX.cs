@@ -48,6 +48,12 @@ namespace AndroidX.Core.App
         /// <summary>The system prompt: it waits on the phone until the host answers (Android.Phone.AnswerPermissions).</summary>
         public static void RequestPermissions(Android.App.Activity activity, string[] permissions, int requestCode)
         {
+            // Permissions the app holds already are answered at once, without a prompt.
+            if (permissions.All(Android.Phone.IsGranted))
+            {
+                activity?.OnRequestPermissionsResult(requestCode, permissions, permissions.Select(_ => Android.Content.PM.Permission.Granted).ToArray());
+                return;
+            }
             Android.Phone.PermissionRequest = (activity, permissions, requestCode);
             Android.Phone.Show($"permission request {requestCode}: {string.Join(", ", permissions.Select(p => p.Split('.').Last()))}");
         }

@@ -63,4 +63,14 @@ namespace Xamarin.Essentials
             return Task.CompletedTask;
         }
     }
+
+    /// <summary>
+    /// Nothing to set up on the phone: the members above need no activity.
+    /// </summary>
+    public static class Platform
+    {
+        public static void Init(Android.App.Activity activity, Android.OS.Bundle bundle)
+        {
+        }
+    }
 }

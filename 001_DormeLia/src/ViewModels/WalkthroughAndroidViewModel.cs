@@ -486,7 +486,7 @@ namespace DormeLia.ViewModels
             /// Specific Attempts for Huawei.
             Specific2,
             /// Bluetooth handling
-            Bluetooth = 8,
+            Bluetooth,
             /// Service Outcome.
             ServiceNotification,
            /// End Screen at first app open
