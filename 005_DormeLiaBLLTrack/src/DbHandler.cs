@@ -22,6 +22,7 @@ namespace DormeLia.BLL_Track
         /// </summary>
         private static DbConnection _dbCon;
         private static bool startChange = false;
+        private static readonly System.Threading.SemaphoreSlim userSaveLock = new System.Threading.SemaphoreSlim(1, 1);
 
         public static string DatabasePath { get; set; }
         public static string DatabaseName { get; set; }
@@ -298,10 +299,9 @@ namespace DormeLia.BLL_Track
 
         public static async Task AddUpdateUser(IUser user)
         {
-            // startChange is an unsynchronised flag. A second call that arrives while a first is
-            // still awaiting is dropped without any error, so the later user data is not written.
-            // Callers cannot tell that the save was skipped.
-            if (!startChange)
+            // A second call that arrives while a first is still awaiting waits for it, so the later
+            // user data is written last.
+            await userSaveLock.WaitAsync();
             {
                 startChange = true;
                 try
@@ -328,6 +328,7 @@ namespace DormeLia.BLL_Track
                     // The flag is cleared in finally, so an exception cannot leave later
                     // AddUpdateUser calls permanently blocked.
                     startChange = false;
+                    userSaveLock.Release();
                 }
             }
         }

@@ -287,8 +287,9 @@ namespace DormeLia.Tests
         public async Task PushMessage_ShowsNotificationThatOpensTheApp()
         {
             await FreshPhoneAsync();
+            Phone.AddManifest(typeof(DormeLia.Droid.FirebaseMessageReceiver).Assembly);
 
-            new Message().SendLocalNotifiactionNormalChannel("Questionnaire", "Please answer today's questions");
+            Assert.True(Phone.Push(new Firebase.Messaging.RemoteMessage(new Dictionary<string, string> { ["title"] = "Questionnaire", ["body"] = "Please answer today's questions" }, null)));
 
             var notification = Phone.NotificationManager.Notifications[901];
             Assert.Equal(("default", "Questionnaire", "Please answer today's questions"), (notification.ChannelId, notification.Title, notification.Text));
@@ -299,9 +300,10 @@ namespace DormeLia.Tests
         public async Task NewPushToken_IsStoredWithTheDevice()
         {
             await FreshPhoneAsync();
+            Phone.AddManifest(typeof(DormeLia.Droid.FirebaseMessageReceiver).Assembly);
             var token = "token-" + Guid.NewGuid();
 
-            NotificationHandler.Registered(token);
+            Assert.True(Phone.NewToken(token));
 
             await WaitFor(() => Rows<Device>().Any(d => d.PushToken == token), "the stored token");
         }

@@ -95,5 +95,23 @@ namespace DormeLia.Tests
             await LocationHelper.RefreshDbGeofencingZones(moved);
             Assert.True(LocationHelper.ValueChanged);
         }
+
+        /// <summary>
+        /// DbHandler.AddUpdateUser dropped a save that arrived while another was still running, so
+        /// the later user data was lost.
+        /// </summary>
+        [Fact]
+        public async Task UserSaves_ArrivingTogether_KeepTheLast()
+        {
+            await MainTracker.InitAsync(TestApp.DataFolder);
+            var first = (User)await DbHandler.GetUserAsync();
+            var second = (User)await DbHandler.GetUserAsync();
+            first.Name = "first";
+            second.Name = "second";
+
+            await Task.WhenAll(DbHandler.AddUpdateUser(first), DbHandler.AddUpdateUser(second));
+
+            Assert.Equal("second", CoreTests.Rows<User>().Single().Name);
+        }
     }
 }
