@@ -1,3 +1,6 @@
+using System;
+using System.Threading.Tasks;
+using DormeLia.BLL_Track;
 using DormeLia.Common;
 using DormeLia.DependancyInterfaces;
 using DormeLia.ViewModels;
@@ -26,6 +29,10 @@ namespace DormeLia
         /// </summary>
         public static void AppNavigation()
         {
+            // At the app's start the user may still be read from the database in the background;
+            // the page waits for it, as the tracking part does when it finds no database.
+            if (AppUser == null)
+                Task.Run(async () => await MainTracker.InitAsync(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments))).Wait();
             Application.Current.MainPage = new NavigationPage(NextPage()) { BarBackground = Brush.White };
         }
 

@@ -55,6 +55,19 @@ namespace StandInPhone
                 Print($"  * alert: {alert.Title} - {alert.Message} [{alert.Accept}{(alert.Accept == null ? "" : "/")}{alert.Cancel}]");
             });
 
+            // What the person set on the phone itself stays with the app's data between runs.
+            var settings = Path.Combine(data, "phone-settings.txt");
+            if (File.Exists(settings))
+                foreach (var setting in File.ReadAllLines(settings))
+                {
+                    if (setting == "battery-optimisation-off")
+                        AndroidPhone.PowerManager.Exempted.Add(AndroidPhone.PackageName);
+                    else if (setting == "bluetooth-on")
+                        AndroidPhone.Bluetooth.IsEnabled = true;
+                    else
+                        AndroidPhone.SetPermission(setting, true);
+                }
+
             // Android reads the manifest, creates the application, then the launcher activity.
             var droid = Assembly.Load("DormeLia.Droid");
             AndroidPhone.AddManifest(droid);
@@ -81,6 +94,9 @@ namespace StandInPhone
                 Print("phone: the app crashed: " + e);
                 return 1;
             }
+            File.WriteAllLines(settings, RuntimePermissions.Concat(BluetoothPermissions).Where(AndroidPhone.IsGranted)
+                .Concat(AndroidPhone.PowerManager.IsIgnoringBatteryOptimizations(AndroidPhone.PackageName) ? new[] { "battery-optimisation-off" } : new string[0])
+                .Concat(AndroidPhone.Bluetooth?.IsEnabled == true ? new[] { "bluetooth-on" } : new string[0]));
             return 0;
         }
 
@@ -96,6 +112,9 @@ namespace StandInPhone
         /// </summary>
         static void ReadCommands()
         {
+            // A person waits a moment for the app to come up before the first command.
+            Thread.Sleep(1000);
+            Settle();
             string line;
             while (!Quit.IsCancellationRequested && (line = Console.ReadLine()) != null)
             {
@@ -272,7 +291,7 @@ namespace StandInPhone
             }
             if (screen.Action == Android.Provider.Settings.ActionApplicationDetailsSettings)
             {
-                foreach (var permission in RuntimePermissions.Where(p => AndroidPhone.Denials(p) > 0))
+                foreach (var permission in RuntimePermissions.Concat(BluetoothPermissions).Where(p => AndroidPhone.Denials(p) > 0))
                     AndroidPhone.SetPermission(permission, true);
                 Print("  * permissions granted in the settings");
                 return true;
@@ -281,6 +300,7 @@ namespace StandInPhone
         }
 
         static readonly string[] RuntimePermissions = { Android.Manifest.Permission.AccessFineLocation, Android.Manifest.Permission.AccessBackgroundLocation, Android.Manifest.Permission.ActivityRecognition };
+        static readonly string[] BluetoothPermissions = { Android.Manifest.Permission.BluetoothScan, Android.Manifest.Permission.BluetoothConnect };
 
         // ---- the screen ----
 

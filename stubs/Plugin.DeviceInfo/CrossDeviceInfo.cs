@@ -28,6 +28,12 @@ namespace Plugin.DeviceInfo
 
         public string GenerateAppId(bool usingPhoneId = false, string prefix = null, string suffix = null)
         {
+            lock (this)
+                return GenerateAppIdOnce(prefix, suffix);
+        }
+
+        string GenerateAppIdOnce(string prefix, string suffix)
+        {
             var file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), ".appid");
             if (File.Exists(file))
             {

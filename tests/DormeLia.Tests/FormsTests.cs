@@ -214,7 +214,7 @@ namespace DormeLia.Tests
                 Assert.True(c.Page == Root.GetType(), $"{c.Case}: {Root.GetType().Name}");
             }
 
-            Login.AppUser = null;
+            Login.AppUser = new User();
             OnMain(NavigationHelper.AppNavigation);
             Assert.IsType<LoginPage>(Root);
             Login.AppUser = user;
