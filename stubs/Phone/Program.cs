@@ -79,8 +79,12 @@ namespace StandInPhone
             _activity = (Activity)Activator.CreateInstance(droid.GetType("DormeLia.Droid.MainActivity"));
 
             var reader = new Thread(ReadCommands) { IsBackground = true };
+            var installed = File.Exists(settings);
             MainLooper.Post(() =>
             {
+                // A phone that ran the app before is switched on again: Android announces the boot.
+                if (installed)
+                    AndroidPhone.SendBroadcast(new Android.Content.Intent("android.intent.action.BOOT_COMPLETED"));
                 AndroidPhone.Launch(_activity);
                 Print("phone: app started");
                 reader.Start();
@@ -191,7 +195,9 @@ namespace StandInPhone
                     Type(w[1], line.Substring(line.IndexOf(w[1], 4, StringComparison.Ordinal) + w[1].Length).Trim());
                     break;
                 case "pick":
-                    var picker = Find<Picker>(p => Same(p.Title, w[1]) || Same(p.StyleId, w[1])) ?? throw new PhoneException("no picker " + w[1]);
+                    var pickers = Visible(Top() ?? throw new PhoneException("no page shown")).OfType<Picker>().ToList();
+                    var picker = pickers.FirstOrDefault(p => Same(p.Title, w[1]) || Same(p.StyleId, w[1]) || Same((pickers.IndexOf(p) + 1).ToString(), w[1]))
+                        ?? throw new PhoneException("no picker " + w[1]);
                     picker.SelectedIndex = int.Parse(w[2]);
                     break;
                 case "back":
@@ -357,6 +363,7 @@ namespace StandInPhone
         {
             var page = Top() ?? throw new PhoneException("no page shown");
             var lines = new List<string> { $"[{page.GetType().Name}]{(string.IsNullOrEmpty(page.Title) ? "" : " " + page.Title)}" };
+            var pickers = 0;
             foreach (var e in Visible(page))
             {
                 var mark = Tappable(e) ? "(tap) " : "";
@@ -384,7 +391,7 @@ namespace StandInPhone
                         lines.Add($"  checkbox ({box.StyleId}): {(box.IsChecked ? "on" : "off")}");
                         break;
                     case Picker picker:
-                        lines.Add($"  picker \"{picker.Title}\" ({picker.StyleId}): {picker.SelectedItem} of {picker.Items.Count}");
+                        lines.Add($"  picker {++pickers} \"{picker.Title}\" ({picker.StyleId}): {picker.SelectedItem} of {picker.Items.Count}");
                         break;
                     case DatePicker date:
                         lines.Add($"  date ({date.StyleId}): {date.Date:d}");
@@ -400,37 +407,43 @@ namespace StandInPhone
             Print(string.Join(Environment.NewLine, lines));
         }
 
-        /// <summary>A button by its text, a radio button by its content, else a tappable element by its parameter or a text inside it.</summary>
+        /// <summary>
+        /// A button by its text, a radio button by its content, else a tappable element by its
+        /// parameter or a text inside it; the whole text first, then the start of one.
+        /// </summary>
         static void Tap(string text)
         {
             var page = Top() ?? throw new PhoneException("no page shown");
             var all = Visible(page).ToList();
-            if (all.OfType<Button>().FirstOrDefault(b => Same(b.Text, text)) is Button button)
+            foreach (var same in new Func<string, string, bool>[] { Same, (a, b) => a != null && a.Trim().StartsWith(b.Trim(), StringComparison.OrdinalIgnoreCase) })
             {
-                button.SendClicked();
-                return;
-            }
-            if (all.OfType<RadioButton>().FirstOrDefault(r => Same(r.Content?.ToString(), text)) is RadioButton radio)
-            {
-                radio.IsChecked = true;
-                return;
-            }
-            foreach (var view in all.OfType<View>().Where(Tappable))
-            {
-                if (view is Label label && label.FormattedText != null
-                    && label.FormattedText.Spans.FirstOrDefault(s => s.GestureRecognizers.Any() && (Same(s.Text, text) || Same(Text(label), text))) is Span span)
+                if (all.OfType<Button>().FirstOrDefault(b => same(b.Text, text)) is Button button)
                 {
-                    foreach (var tap in span.GestureRecognizers.OfType<TapGestureRecognizer>())
-                        tap.SendTapped(label);
+                    button.SendClicked();
                     return;
                 }
-                var taps = view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
-                if (taps.Count > 0 && (taps.Any(t => Same(t.CommandParameter?.ToString(), text))
-                    || Visible(view).OfType<Label>().Any(l => Same(Text(l), text))))
+                if (all.OfType<RadioButton>().FirstOrDefault(r => same(r.Content?.ToString(), text)) is RadioButton radio)
                 {
-                    foreach (var tap in taps)
-                        tap.SendTapped(view);
+                    radio.IsChecked = true;
                     return;
+                }
+                foreach (var view in all.OfType<View>().Where(Tappable))
+                {
+                    if (view is Label label && label.FormattedText != null
+                        && label.FormattedText.Spans.FirstOrDefault(s => s.GestureRecognizers.Any() && (same(s.Text, text) || same(Text(label), text))) is Span span)
+                    {
+                        foreach (var tap in span.GestureRecognizers.OfType<TapGestureRecognizer>())
+                            tap.SendTapped(label);
+                        return;
+                    }
+                    var taps = view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
+                    if (taps.Count > 0 && (taps.Any(t => Same(t.CommandParameter?.ToString(), text))
+                        || Visible(view).OfType<Label>().Any(l => same(Text(l), text))))
+                    {
+                        foreach (var tap in taps)
+                            tap.SendTapped(view);
+                        return;
+                    }
                 }
             }
             throw new PhoneException("nothing to tap: " + text);
