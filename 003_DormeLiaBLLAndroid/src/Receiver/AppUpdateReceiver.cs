@@ -1,7 +1,4 @@
-using Android.App;
 using Android.Content;
-using DormeLia.BLL_Track;
-using DormeLia.Common.Model;
 
 namespace DormeLia.BLL_Android.Receiver
 {
@@ -10,14 +7,7 @@ namespace DormeLia.BLL_Android.Receiver
     /// RestartReceiver does. MainActivity registers it for both broadcasts.
     /// </summary>
     [BroadcastReceiver(Exported = true)]
-    public class AppUpdateReceiver : BroadcastReceiver
+    public class AppUpdateReceiver : RestartReceiver
     {
-        public override async void OnReceive(Context context, Intent intent)
-        {
-            TrackingStarter.ApplicationContex = context;
-            TrackingStarter.CheckDb();
-            ErrorHandler.WriteErrorMessage($"Restart Services after {intent.Action}", AppMessagetype.Debug, "AppUpdateReceiver", "OnReceive");
-            await TrackingStarter.StartServices(true, context);
-        }
     }
 }
