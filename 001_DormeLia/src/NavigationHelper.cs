@@ -30,7 +30,7 @@ namespace DormeLia
         public static void AppNavigation()
         {
             // At the app's start the user may still be read from the database in the background;
-            // the page waits for it, as the tracking part does when it finds no database.
+            // the page waits for that start-up (InitAsync shares a running one).
             if (AppUser == null)
                 Task.Run(async () => await MainTracker.InitAsync(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments))).Wait();
             Application.Current.MainPage = new NavigationPage(NextPage()) { BarBackground = Brush.White };

@@ -9,11 +9,31 @@ namespace DormeLia.BLL_Track
 {
     public static class MainTracker
     {
+        private static readonly object initLock = new object();
+        private static Task<bool> initRunning;
+
+        /// <summary>
+        /// Callers that arrive while a start-up is still running (the activity's background task,
+        /// the first page, the tracking part) share it, so the database is opened and the user
+        /// stored once.
+        /// </summary>
+        public static Task<bool> InitAsync(string dbPath)
+        {
+            lock (initLock)
+            {
+                if (initRunning == null || initRunning.IsCompleted)
+                {
+                    initRunning = InitOnceAsync(dbPath);
+                }
+                return initRunning;
+            }
+        }
+
         /// <summary>
         /// Opens the database, loads the stored user or creates a new one, and stores it again with
         /// current device details. Returns false on any failure after reporting it.
         /// </summary>
-        public static async Task<bool> InitAsync(string dbPath)
+        private static async Task<bool> InitOnceAsync(string dbPath)
         {
             try
             {
