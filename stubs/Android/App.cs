@@ -75,20 +75,10 @@ namespace Android.App
 
     public enum AlarmType { ElapsedRealtimeWakeup = 2 }
 
+    /// <summary>The phone's alarms never go off: the app's work runs in its scheduled job.</summary>
     public class AlarmManager : Java.Lang.Object
     {
-        /// <summary>Alarms set and not yet fired: when (elapsed ms) and what to send.</summary>
-        public List<(long At, PendingIntent Operation)> Alarms { get; } = new List<(long, PendingIntent)>();
-
-        /// <summary>One alarm per PendingIntent: setting it again replaces the earlier one.</summary>
-        public void Set(AlarmType type, long triggerAtMillis, PendingIntent operation)
-        {
-            lock (Alarms)
-            {
-                Alarms.RemoveAll(a => a.Operation == operation);
-                Alarms.Add((triggerAtMillis, operation));
-            }
-        }
+        public void Set(AlarmType type, long triggerAtMillis, PendingIntent operation) { }
     }
 
     public class DialogClickEventArgs : EventArgs

@@ -87,6 +87,7 @@ namespace Android.OS
     public static class Build
     {
         public static string Manufacturer { get; set; } = "Google";
+        public static string Model { get; set; } = "Pixel 7";
         public static class VERSION
         {
             /// <summary>Settable by the host; default Android 13 (API 33).</summary>
@@ -133,14 +134,11 @@ namespace Android.Runtime
     {
         public RaiseThrowableEventArgs(System.Exception e) { Exception = e; }
         public System.Exception Exception { get; }
-        public bool Handled { get; set; }
     }
 
     public static class AndroidEnvironment
     {
         public static event EventHandler<RaiseThrowableEventArgs> UnhandledExceptionRaiser;
-        /// <summary>Host: report an exception that escaped to the Android runtime.</summary>
-        public static void RaiseThrowable(System.Exception e) => UnhandledExceptionRaiser?.Invoke(null, new RaiseThrowableEventArgs(e));
     }
 
     public static class ResourceIdManager
@@ -337,8 +335,7 @@ namespace Android.App
     public class Activity : ContextWrapper
     {
         public Android.Views.Window Window { get; } = new Android.Views.Window();
-        public int ThemeResId { get; private set; }
-        public void SetTheme(int resid) { ThemeResId = resid; }
+        public void SetTheme(int resid) { }
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnResume() { }

@@ -23,12 +23,11 @@ namespace Android
 
 namespace Android.Util
 {
-    /// <summary>Logcat: the lines go to the phone's log list.</summary>
+    /// <summary>Logcat: nobody reads the phone's log.</summary>
     public static class Log
     {
-        public static List<string> Lines { get; } = new List<string>();
-        public static int Info(string tag, string msg) { lock (Lines) Lines.Add($"I/{tag}: {msg}"); return 0; }
-        public static int Error(string tag, string msg) { lock (Lines) Lines.Add($"E/{tag}: {msg}"); return 0; }
+        public static int Info(string tag, string msg) => 0;
+        public static int Error(string tag, string msg) => 0;
     }
 }
 
@@ -39,10 +38,8 @@ namespace Android.Views
 
     public class Window : Java.Lang.Object
     {
-        public List<WindowFeatures> Features { get; } = new List<WindowFeatures>();
-        public SoftInput SoftInputMode { get; private set; }
-        public bool RequestFeature(WindowFeatures feature) { Features.Add(feature); return true; }
-        public void SetSoftInputMode(SoftInput mode) { SoftInputMode = mode; }
+        public bool RequestFeature(WindowFeatures feature) => true;
+        public void SetSoftInputMode(SoftInput mode) { }
     }
 }
 

@@ -27,8 +27,6 @@ namespace Android.Gms.Tasks
         Java.Lang.Object _result;
         Java.Lang.Exception _error;
 
-        public bool IsComplete => _state != 0;
-
         public Task AddOnSuccessListener(IOnSuccessListener listener) => Add(listener);
         public Task AddOnSuccessListener(Activity activity, IOnSuccessListener listener) => Add(listener);
         public Task AddOnFailureListener(IOnFailureListener listener) => Add(listener);

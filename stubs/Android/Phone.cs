@@ -335,21 +335,6 @@ namespace Android
             return targets.Count;
         }
 
-        /// <summary>A recognition result (the activity and its confidence 0-100) to every periodic update request.</summary>
-        public static int SendActivity(int activityType, int confidence)
-        {
-            List<PendingIntent> targets;
-            lock (ActivityUpdateRequests) targets = ActivityUpdateRequests.Keys.ToList();
-            foreach (var pi in targets)
-            {
-                var fill = new Intent();
-                fill.Extras.Put(ActivityRecognitionResult.Extra, new ActivityRecognitionResult(new List<DetectedActivity> { new DetectedActivity(activityType, confidence) },
-                    DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), Android.OS.SystemClock.ElapsedRealtime()));
-                pi.Send(fill);
-            }
-            return targets.Count;
-        }
-
         /// <summary>A sensor sample to every listener of that sensor.</summary>
         public static int SendSensor(SensorType type, params float[] values)
         {
@@ -391,19 +376,6 @@ namespace Android
                 run.Add(svc);
             }
             return run;
-        }
-
-        /// <summary>Sends the alarms that are due; returns how many.</summary>
-        public static int FireAlarms()
-        {
-            List<(long At, PendingIntent Operation)> due;
-            lock (AlarmManager.Alarms)
-            {
-                due = AlarmManager.Alarms.Where(a => a.At <= Android.OS.SystemClock.ElapsedRealtime()).ToList();
-                AlarmManager.Alarms.RemoveAll(due.Contains);
-            }
-            foreach (var a in due) a.Operation.Send();
-            return due.Count;
         }
 
         public static List<Beacon> VisibleBeacons { get { lock (Beacons) return Beacons.ToList(); } }

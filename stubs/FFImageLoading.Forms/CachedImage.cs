@@ -23,16 +23,12 @@ namespace FFImageLoading.Forms
 namespace FFImageLoading.Forms.Platform
 {
     /// <summary>
-    /// Platform start-up hook; a Forms Image needs no renderer of its own, so this only records
-    /// whether the fast renderer was asked for.
+    /// Platform start-up hook; a Forms Image needs no renderer of its own.
     /// </summary>
     public static class CachedImageRenderer
     {
-        public static bool? FastRenderer { get; private set; }
-
         public static void Init(bool? enableFastRenderer)
         {
-            FastRenderer = enableFastRenderer;
         }
     }
 }

@@ -200,6 +200,12 @@ namespace StandInPhone
                         ?? throw new PhoneException("no picker " + w[1]);
                     picker.SelectedIndex = int.Parse(w[2]);
                     break;
+                case "date":
+                    var dates = Visible(Top() ?? throw new PhoneException("no page shown")).OfType<DatePicker>().ToList();
+                    var date = dates.FirstOrDefault(d => Same(d.StyleId, w[1]) || Same((dates.IndexOf(d) + 1).ToString(), w[1]))
+                        ?? throw new PhoneException("no date picker " + w[1]);
+                    date.Date = DateTime.ParseExact(w[2], "yyyy-MM-dd", CultureInfo.InvariantCulture);
+                    break;
                 case "back":
                     if (!(TopLevel()?.SendBackButtonPressed() ?? false))
                         AndroidPhone.Pause(_activity);
@@ -248,6 +254,17 @@ namespace StandInPhone
                 case "token":
                     AndroidPhone.NewToken(Rest(1));
                     break;
+                case "beacon":
+                    var off = w[1] == "off";
+                    var ids = w.Skip(off ? 2 : 1).Select(AltBeaconOrg.BoundBeacon.Identifier.Parse).ToArray();
+                    if (ids.Length != 3)
+                        throw new PhoneException("beacon [off] UUID MAJOR MINOR");
+                    var beacon = new AltBeaconOrg.BoundBeacon.Beacon(ids[0], ids[1], ids[2]);
+                    if (off)
+                        AndroidPhone.BeaconDisappears(beacon);
+                    else
+                        AndroidPhone.BeaconAppears(beacon);
+                    break;
                 case "job":
                     Print($"phone: {AndroidPhone.RunJobs().Count} job(s) run");
                     break;
@@ -265,9 +282,9 @@ namespace StandInPhone
                     Connectivity.NetworkAccess = w.Length > 1 && w[1] == "off" ? NetworkAccess.None : NetworkAccess.Internet;
                     break;
                 default:
-                    throw new PhoneException("commands: screen, tap TEXT, type FIELD TEXT, pick FIELD N, back, web MESSAGE, allow, deny, dialog yes|no, "
-                        + "location LAT LON [ACCURACY SPEED], activity TYPE enter|exit, accel X Y Z, motion, push KEY=VALUE..., token TEXT, job, "
-                        + "broadcast ACTION, sleep, resume, network on|off, wait SECONDS, quit");
+                    throw new PhoneException("commands: screen, tap TEXT, type FIELD TEXT, pick FIELD N, date FIELD YYYY-MM-DD, back, web MESSAGE, allow, deny, "
+                        + "dialog yes|no, location LAT LON [ACCURACY SPEED], activity TYPE enter|exit, accel X Y Z, motion, beacon [off] UUID MAJOR MINOR, "
+                        + "push KEY=VALUE..., token TEXT, job, broadcast ACTION, sleep, resume, network on|off, wait SECONDS, quit");
             }
         }
 
@@ -337,9 +354,15 @@ namespace StandInPhone
 
         static IEnumerable<Element> Visible(Element element)
         {
-            if (element is VisualElement visual && !visual.IsVisible)
+            // A hidden progress bar is still listed, marked hidden: the questionnaire sets its bar
+            // without showing it.
+            if (element is VisualElement visual && !visual.IsVisible && !(element is ProgressBar))
                 yield break;
             yield return element;
+            // The title bar is above the page's content.
+            if (element is Page page && NavigationPage.GetTitleView(page) is View title)
+                foreach (var e in Visible(title))
+                    yield return e;
             foreach (var child in ((IElementController)element).LogicalChildren)
                 foreach (var e in Visible(child))
                     yield return e;
@@ -356,6 +379,8 @@ namespace StandInPhone
             return text == null ? null : System.Text.RegularExpressions.Regex.Replace(text, "<[^>]+>", "").Trim();
         }
 
+        static string ImageName(ImageButton image) => (image.Source as FileImageSource)?.File;
+
         static bool Tappable(Element e) => e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()
             || e is Label l && l.FormattedText?.Spans.Any(s => s.GestureRecognizers.Any()) == true;
 
@@ -364,6 +389,7 @@ namespace StandInPhone
             var page = Top() ?? throw new PhoneException("no page shown");
             var lines = new List<string> { $"[{page.GetType().Name}]{(string.IsNullOrEmpty(page.Title) ? "" : " " + page.Title)}" };
             var pickers = 0;
+            var dates = 0;
             foreach (var e in Visible(page))
             {
                 var mark = Tappable(e) ? "(tap) " : "";
@@ -394,7 +420,13 @@ namespace StandInPhone
                         lines.Add($"  picker {++pickers} \"{picker.Title}\" ({picker.StyleId}): {picker.SelectedItem} of {picker.Items.Count}");
                         break;
                     case DatePicker date:
-                        lines.Add($"  date ({date.StyleId}): {date.Date:d}");
+                        lines.Add($"  date {++dates} ({date.StyleId}): {date.Date:yyyy-MM-dd}");
+                        break;
+                    case ImageButton image:
+                        lines.Add($"  image button: {ImageName(image)}");
+                        break;
+                    case ProgressBar progress:
+                        lines.Add($"  progress{(progress.IsVisible ? "" : " (hidden)")}: {progress.Progress.ToString(CultureInfo.InvariantCulture)}");
                         break;
                     case WebView web:
                         lines.Add($"  web: {(web as HybridWebView)?.Uri ?? (web.Source as UrlWebViewSource)?.Url}");
@@ -408,8 +440,9 @@ namespace StandInPhone
         }
 
         /// <summary>
-        /// A button by its text, a radio button by its content, else a tappable element by its
-        /// parameter or a text inside it; the whole text first, then the start of one.
+        /// A button by its text, a radio button by its content, an image button by its image name,
+        /// else a tappable element by its parameter or a text inside it; the whole text first,
+        /// then the start of one.
         /// </summary>
         static void Tap(string text)
         {
@@ -425,6 +458,11 @@ namespace StandInPhone
                 if (all.OfType<RadioButton>().FirstOrDefault(r => same(r.Content?.ToString(), text)) is RadioButton radio)
                 {
                     radio.IsChecked = true;
+                    return;
+                }
+                if (all.OfType<ImageButton>().FirstOrDefault(i => same(ImageName(i), text)) is ImageButton image)
+                {
+                    ((IButtonController)image).SendClicked();
                     return;
                 }
                 foreach (var view in all.OfType<View>().Where(Tappable))

@@ -1,6 +1,8 @@
 // Stand-in for the Xam.Plugin.DeviceInfo package (not served for this framework):
-// only the members the app calls. The app id is kept in a file in the app's data
-// folder (where the database lives), so it stays the same across starts.
+// only the members the app calls. The device is the phone the host set up: the Android
+// release of Xamarin.Essentials' DeviceInfo, the model and maker of Android's Build. The app
+// id is kept in a file in the app's data folder (where the database lives), so it stays the
+// same across starts.
 using System;
 using System.IO;
 using Plugin.DeviceInfo.Abstractions;
@@ -18,10 +20,10 @@ namespace Plugin.DeviceInfo
         public static CrossDeviceInfo Current { get; } = new CrossDeviceInfo();
 
         public string Id { get; private set; }
-        public string Model => "Phone";
-        public string Manufacturer => "Stand-in";
-        public string Version => Environment.OSVersion.Version.ToString();
-        public Version VersionNumber => Environment.OSVersion.Version;
+        public string Model => Android.OS.Build.Model;
+        public string Manufacturer => Android.OS.Build.Manufacturer;
+        public string Version => Xamarin.Essentials.DeviceInfo.Version.ToString();
+        public Version VersionNumber => Xamarin.Essentials.DeviceInfo.Version;
         public Platform Platform => Platform.Android;
         public Idiom Idiom => Idiom.Phone;
         public string AppVersion => typeof(CrossDeviceInfo).Assembly.GetName().Version.ToString();

@@ -13,13 +13,10 @@ namespace Rg.Plugins.Popup
     public static class Popup
     {
         /// <summary>
-        /// The context the popups belong to; modal navigation needs nothing more.
+        /// Modal navigation needs nothing of the context.
         /// </summary>
-        public static Android.Content.Context Context { get; private set; }
-
         public static void Init(Android.Content.Context context)
         {
-            Context = context;
         }
     }
 }
