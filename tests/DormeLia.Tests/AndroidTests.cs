@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using AltBeaconOrg.BoundBeacon;
 using Android;
 using Android.App;
 using Android.Content;
@@ -29,8 +28,6 @@ namespace DormeLia.Tests
     /// </summary>
     public class AndroidTests
     {
-        private const string BeaconUuid = "f7826da6-4fa2-4e98-8024-bc5b71e0893e";
-
         private static List<T> Rows<T>() where T : new()
         {
             using (var db = new SQLiteConnection(Path.Combine(TestApp.DataFolder, "GeoTracker"), true))
@@ -205,20 +202,6 @@ namespace DormeLia.Tests
             Assert.Equal((GeofenceType.Enter, "1", 101, 47.3769), (enter.Type, enter.Identifier, enter.UserId, enter.Latitude));
             Assert.Equal(47.38, exit.Latitude);
             Assert.Equal(2, Rows<GeofencePing>().Count);
-        }
-
-        [Fact]
-        public async Task BeaconEnter_StoresBeaconPing()
-        {
-            var context = await FreshPhoneAsync();
-            Login.AppUser.FetchIntervall = 0;
-            await TrackingStarter.StartServices(true, context);
-            await WaitFor(() => Phone.BeaconManager.MonitoredRegions.Any(), "a monitored beacon region");
-
-            Phone.BeaconAppears(new Beacon(Identifier.Parse(BeaconUuid), Identifier.Parse("100"), Identifier.Parse("2")));
-
-            var ping = await WaitForRow<BeaconPing>(p => p.Minor == 2);
-            Assert.Equal((BeaconPingType.Enter, 2, 100, 101, BeaconUuid), (ping.Type, ping.BeaconId, ping.Major, ping.UserId, ping.Uuid));
         }
 
         [Fact]

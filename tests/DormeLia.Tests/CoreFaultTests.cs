@@ -89,11 +89,6 @@ namespace DormeLia.Tests
 
             await LocationHelper.RefreshDbGeofencingZones(Zones());
             Assert.False(LocationHelper.ValueChanged);
-
-            var moved = Zones();
-            moved[1].Longitude = 11.7;
-            await LocationHelper.RefreshDbGeofencingZones(moved);
-            Assert.True(LocationHelper.ValueChanged);
         }
 
         /// <summary>

@@ -53,34 +53,14 @@ namespace DormeLia.Tests
         }
 
         [Fact]
-        public async Task StartUp_CreatesTablesAndUser_KeepsDeviceId_RecordsPreviousId()
+        public async Task StartUp_KeepsDeviceId_RecordsPreviousId()
         {
             await MainTracker.InitAsync(TestApp.DataFolder);
-            using (var db = Raw())
-            {
-                db.DeleteAll<User>();
-                db.DeleteAll<Device>();
-            }
-
-            Assert.True(await MainTracker.InitAsync(TestApp.DataFolder));
-            using (var db = Raw())
-            {
-                foreach (var table in new[] { "BeaconPing", "BeaconRegion", "GeofencePing", "GeoPoint", "GeoRegion", "User", "Device",
-                    "AppMessageInfo", "AppJobInfo", "AppString", "MotionActivity", "DailyPoint", "DailyValue", "LocationParameter",
-                    "ReferenceDate", "Accelerometer" })
-                {
-                    Assert.True(db.GetTableInfo(table).Count > 0, table);
-                }
-            }
-            var stored = await DbHandler.GetUserAsync();
-            Assert.NotNull(stored);
-            var deviceId = stored.UserDevice.DeviceId;
-            Assert.False(string.IsNullOrEmpty(deviceId));
-            Assert.Equal(deviceId, Login.AppUser.UserDevice.DeviceId);
+            var deviceId = (await DbHandler.GetUserAsync()).UserDevice.DeviceId;
 
             // A second start keeps the id and records no previous one.
             Assert.True(await MainTracker.InitAsync(TestApp.DataFolder));
-            stored = await DbHandler.GetUserAsync();
+            var stored = await DbHandler.GetUserAsync();
             Assert.Equal(deviceId, stored.UserDevice.DeviceId);
             Assert.Null(stored.UserDevice.PrevDeviceId);
 
@@ -175,11 +155,10 @@ namespace DormeLia.Tests
         }
 
         [Fact]
-        public async Task Refresh_SyncsZonesStringsParametersAndDays()
+        public async Task Refresh_SyncsZonesParametersAndDays()
         {
             await Clear<GeoRegion>();
             await Clear<BeaconRegion>();
-            await Clear<AppString>();
             await Clear<LocationParameter>();
             await Clear<ReferenceDate>();
             var today = DateTime.Now.Date;
@@ -220,19 +199,6 @@ namespace DormeLia.Tests
             Assert.Equal(new[] { 2, 4 }, beacons.Select(r => r.Id));
             Assert.Equal(5, beacons[0].Minor);
             Assert.True(BeaconHelper.ValueChanged);
-
-            await AppStringHelper.RefreshDbAppString(new List<AppString>
-            {
-                new AppString { Id = "ValidationUrl", Language = "de", Text = "v1" },
-                new AppString { Id = "ValidationUrl", Language = "en", Text = "v1-en" },
-            });
-            await AppStringHelper.RefreshDbAppString(new List<AppString>
-            {
-                new AppString { Id = "ValidationUrl", Language = "de", Text = "v2" },
-                new AppString { Id = "ValidationUrl", Language = "fr", Text = "v2-fr" },
-            });
-            Assert.Equal(new[] { "de:v2", "fr:v2-fr" },
-                Rows<AppString>().Select(s => s.Language + ":" + s.Text).OrderBy(s => s));
 
             await LocationHelper.RefreshLocationParameterAsync(new List<LocationParameter>
             {

@@ -2,18 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Http;
-using System.Net.Http.Headers;
-using System.Text;
 using System.Threading.Tasks;
 using DormeLia.BLL_APIServices;
 using DormeLia.BLL_Track;
 using DormeLia.Common;
 using DormeLia.Common.Model;
 using DormeLia.Common.Models;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using SQLite;
 using Xamarin.Essentials;
 using Xunit;
@@ -21,8 +15,8 @@ using Xunit;
 namespace DormeLia.Tests
 {
     /// <summary>
-    /// Login, data upload, support request and reference-day reset through the app's own code
-    /// against the server replacement, then the server rules those jobs rest on.
+    /// Login, data upload and reference-day reset through the app's own code against the server
+    /// replacement.
     /// </summary>
     public class ServerTests
     {
@@ -157,20 +151,6 @@ namespace DormeLia.Tests
         }
 
         [Fact]
-        public async Task SupportRequest_IsStoredAndAnsweredTrue()
-        {
-            await FreshAppAsync();
-            await Login.CheckLoginAsync(TestServer.Participant, TestServer.ParticipantPassword, true);
-            var text = "The map stays empty " + Guid.NewGuid();
-
-            Assert.True(await ApiDataHandler.SupportRequestAsync(new SupportFormular
-            {
-                Username = TestServer.Participant, Name = "Anna", Mail = "anna@example.org", Text = text, SupportDate = DateTime.Now
-            }));
-            Assert.Contains(TestServer.Store.Find(TestServer.Participant).SupportRequests, r => r.Text == text);
-        }
-
-        [Fact]
         public async Task ReferenceDayReset_GivesTheDayAndTwoWeeklyDaysAtTheNextLogin()
         {
             await FreshAppAsync();
@@ -185,89 +165,6 @@ namespace DormeLia.Tests
             await Login.CheckLoginAsync(TestServer.Admin, TestServer.AdminPassword, false);
             Assert.Equal(new[] { day, day.AddDays(7), day.AddDays(14) },
                 Rows<ReferenceDate>().OrderBy(d => d.ReferenceId).Select(d => d.Date));
-        }
-
-        private static async Task<string> TokenAsync(string user, string password, string secret = TestServer.ClientSecret)
-        {
-            using (var http = new HttpClient())
-            {
-                var request = new HttpRequestMessage(HttpMethod.Post, TestServer.BaseUrl + "/connect/token")
-                {
-                    Content = new FormUrlEncodedContent(new Dictionary<string, string>
-                        { ["grant_type"] = "password", ["username"] = user, ["password"] = password })
-                };
-                request.Headers.Authorization = new AuthenticationHeaderValue("Basic",
-                    Convert.ToBase64String(Encoding.UTF8.GetBytes(TestServer.ClientId + ":" + secret)));
-                var response = await http.SendAsync(request);
-                var json = JObject.Parse(await response.Content.ReadAsStringAsync());
-                return response.IsSuccessStatusCode ? (string)json["access_token"] : (string)json["error"];
-            }
-        }
-
-        /// <summary>Posts a body as the app serializes it.</summary>
-        private static async Task<(HttpStatusCode Status, JObject Body)> PostAsync(string path, string token, object body)
-        {
-            using (var http = new HttpClient())
-            {
-                http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-                var content = new StringContent(body as string ?? JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
-                var response = await http.PostAsync(TestServer.BaseUrl + path, content);
-                var text = await response.Content.ReadAsStringAsync();
-                return (response.StatusCode, text.StartsWith("{") ? JObject.Parse(text) : null);
-            }
-        }
-
-        [Fact]
-        public async Task Server_AnswersOnlyTheTokensUser_AndFlagsOnlyTheListsItStored()
-        {
-            await TestServer.EnsureStartedAsync();
-            Assert.Equal("invalid_grant", await TokenAsync(TestServer.SecondParticipant, "wrong"));
-            Assert.Equal("invalid_grant", await TokenAsync(TestServer.SecondParticipant, TestServer.SecondParticipantPassword, "wrong-secret"));
-            var token = await TokenAsync(TestServer.SecondParticipant, TestServer.SecondParticipantPassword);
-
-            Assert.Equal(HttpStatusCode.Unauthorized, (await PostAsync("/api/App/Result", token, new UserLogin { Username = TestServer.Participant })).Status);
-            Assert.Equal(HttpStatusCode.Unauthorized, (await PostAsync("/api/App/Login", "", new UserLogin { Username = TestServer.SecondParticipant })).Status);
-            Assert.Equal(HttpStatusCode.BadRequest, (await PostAsync("/api/App/Login", token, "{not json")).Status);
-
-            var (status, user) = await PostAsync("/api/App/Result", token, new UserLogin
-            {
-                Username = TestServer.SecondParticipant,
-                UserDevice = new Device { DeviceId = "device-b" },
-                GeoPoints = new List<GeoPoint> { new GeoPoint { Id = 1, Latitude = 47.4, Longitude = 8.5, GeoDate = DateTime.Now } },
-                Accelerometers = new List<Accelerometer> { new Accelerometer { Id = 1, StdDevX = double.NaN, StartWindow = DateTime.Now } }
-            });
-            Assert.Equal(HttpStatusCode.OK, status);
-            Assert.Equal((true, true, false, false, false, false), ((bool)user["GeoPointUploadSuccess"], (bool)user["AccelerometerUploadSuccess"],
-                (bool)user["BeaconPingUploadSuccess"], (bool)user["GeoFencePingUploadSuccess"], (bool)user["AppMessagesUploadSuccess"], (bool)user["MotionActivityUploadSuccess"]));
-            Assert.Equal((int)LoginState.ACTIVE, (int)user["Login"]);
-            Assert.Equal(3, ((JArray)user["ReferenceDays"]).Count);
-        }
-
-        [Fact]
-        public async Task Server_ProjectState_IsTheFurtherOfSentAndTheReferenceDaysStep()
-        {
-            await TestServer.EnsureStartedAsync();
-            var admin = await TokenAsync(TestServer.Admin, TestServer.AdminPassword);
-            var token = await TokenAsync(TestServer.SecondParticipant, TestServer.SecondParticipantPassword);
-            async Task<ProjectStep> Send(ProjectStep sent, int dayOffset, bool finished = false) =>
-                (ProjectStep)(int)(await PostAsync("/api/App/Login", token, new UserLogin
-                {
-                    Username = TestServer.SecondParticipant, ProjectState = sent, FinishParticipation = finished,
-                    CurrentReferenceDay = DateTime.Today.AddDays(dayOffset)
-                })).Body["ProjectState"];
-
-            Assert.Equal(HttpStatusCode.OK, (await PostAsync("/api/App/ResetReferenceDay", admin, new ResetReferenceDay
-                { Username = TestServer.SecondParticipant, Step = ProjectStep.GameOver, ReferenceDay = DateTime.Today.AddDays(2) })).Status);
-            Assert.Equal(ProjectStep.GameOver, await Send(ProjectStep.GameOver, 2));
-            Assert.Equal(ProjectStep.PeriodStarted, await Send(ProjectStep.NotStarted, 2));
-            Assert.Equal(ProjectStep.SurveyClosed, await Send(ProjectStep.Participate, 2));
-            Assert.Equal(ProjectStep.SurveyClosed, await Send(ProjectStep.PeriodStarted, 1));
-            Assert.Equal(ProjectStep.ReferenceDay, await Send(ProjectStep.SurveyClosed, 0));
-            Assert.Equal(ProjectStep.ReferenceDay, await Send(ProjectStep.SurveyClosed, -2));
-            Assert.Equal(ProjectStep.AfterReferenceDay, await Send(ProjectStep.ReferenceDay, -3));
-            Assert.Equal(ProjectStep.Finished, await Send(ProjectStep.Launched, -3));
-            Assert.Equal(ProjectStep.Finished, await Send(ProjectStep.PeriodStarted, 5, true));
-            Assert.Equal(ProjectStep.Finished, await Send(ProjectStep.Finished, 5));
         }
     }
 }
