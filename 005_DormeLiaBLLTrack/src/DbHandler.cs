@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using DormeLia.Common;
 using DormeLia.Common.Interface;
 using SQLite;
+using System.Threading;
 using System.Threading.Tasks;
 using DormeLia.Common.Model;
 using Sentry;
@@ -21,8 +22,7 @@ namespace DormeLia.BLL_Track
         /// or closed here, even after errors.
         /// </summary>
         private static DbConnection _dbCon;
-        private static bool startChange = false;
-        private static readonly System.Threading.SemaphoreSlim userSaveLock = new System.Threading.SemaphoreSlim(1, 1);
+        private static readonly SemaphoreSlim userSaveLock = new SemaphoreSlim(1, 1);
 
         public static string DatabasePath { get; set; }
         public static string DatabaseName { get; set; }
@@ -303,7 +303,6 @@ namespace DormeLia.BLL_Track
             // user data is written last.
             await userSaveLock.WaitAsync();
             {
-                startChange = true;
                 try
                 {
                     await _dbCon.AddUpdateUser(user);
@@ -325,9 +324,8 @@ namespace DormeLia.BLL_Track
                 }
                 finally
                 {
-                    // The flag is cleared in finally, so an exception cannot leave later
-                    // AddUpdateUser calls permanently blocked.
-                    startChange = false;
+                    // The lock is released in finally, so an exception cannot leave later
+                    // AddUpdateUser calls waiting for ever.
                     userSaveLock.Release();
                 }
             }
@@ -1017,7 +1015,7 @@ namespace DormeLia.BLL_Track
         {
             try
             {
-                await _dbCon.DeleteAppString(id, language);
+                await _dbCon.DeleteAppStringOfLanguage(id, language);
             }
             catch (SQLiteException sqlEx)
             {

@@ -130,7 +130,12 @@ namespace DormeLia.DAL
             await ExecuteAsync("Delete from Questionnaire where Id <= ?", id);
         }
 
-        public async Task DeleteAppString(string id, string language)
+        public async Task DeleteAppString(string id)
+        {
+            await ExecuteAsync("Delete from AppString where Id <= ?", id);
+        }
+
+        public async Task DeleteAppStringOfLanguage(string id, string language)
         {
             await ExecuteAsync("Delete from AppString where Id = ? and Language = ?", id, language);
         }

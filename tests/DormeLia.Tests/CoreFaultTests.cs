@@ -16,8 +16,9 @@ namespace DormeLia.Tests
     public class CoreFaultTests
     {
         /// <summary>
-        /// DbConnection.DeleteAppString compared Id with "&lt;=", so dropping one string (or one
-        /// language of it) deleted every string whose id sorts before it, in every language.
+        /// The refresh deleted through DbConnection.DeleteAppString, which compares Id with "&lt;=",
+        /// so dropping one string (or one language of it) deleted every string whose id sorts
+        /// before it, in every language; it now deletes by id and language.
         /// </summary>
         [Fact]
         public async Task AppStringRefresh_DropsOnlyTheAbsentIdAndLanguage()

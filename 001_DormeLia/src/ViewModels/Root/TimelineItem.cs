@@ -1,6 +1,3 @@
-using System.ComponentModel;
-using System.Runtime.CompilerServices;
-
 namespace DormeLia.ViewModels.Root
 {
     /// <summary>
@@ -8,9 +5,8 @@ namespace DormeLia.ViewModels.Root
     /// property raises PropertyChanged. Colours are hex strings such as "#6092BB"; Item is an
     /// icon-font glyph.
     /// </summary>
-    public class TimelineItem : INotifyPropertyChanged
+    public class TimelineItem : BaseViewModel
     {
-        string _title;
         string _text;
         string _titleColor;
         string _textColor;
@@ -18,57 +14,40 @@ namespace DormeLia.ViewModels.Root
         string _itemColor;
         string _lineColor;
 
-        public string Title
-        {
-            get => _title;
-            set => Set(ref _title, value);
-        }
-
         public string Text
         {
             get => _text;
-            set => Set(ref _text, value);
+            set => SetProperty(ref _text, value);
         }
 
         public string TitleColor
         {
             get => _titleColor;
-            set => Set(ref _titleColor, value);
+            set => SetProperty(ref _titleColor, value);
         }
 
         public string TextColor
         {
             get => _textColor;
-            set => Set(ref _textColor, value);
+            set => SetProperty(ref _textColor, value);
         }
 
         public string Item
         {
             get => _item;
-            set => Set(ref _item, value);
+            set => SetProperty(ref _item, value);
         }
 
         public string ItemColor
         {
             get => _itemColor;
-            set => Set(ref _itemColor, value);
+            set => SetProperty(ref _itemColor, value);
         }
 
         public string LineColor
         {
             get => _lineColor;
-            set => Set(ref _lineColor, value);
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        void Set(ref string field, string value, [CallerMemberName] string propertyName = "")
-        {
-            if (field == value)
-                return;
-
-            field = value;
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            set => SetProperty(ref _lineColor, value);
         }
     }
 }
