@@ -195,16 +195,10 @@ namespace StandInPhone
                     Type(w[1], line.Substring(line.IndexOf(w[1], 4, StringComparison.Ordinal) + w[1].Length).Trim());
                     break;
                 case "pick":
-                    var pickers = Visible(Top() ?? throw new PhoneException("no page shown")).OfType<Picker>().ToList();
-                    var picker = pickers.FirstOrDefault(p => Same(p.Title, w[1]) || Same(p.StyleId, w[1]) || Same((pickers.IndexOf(p) + 1).ToString(), w[1]))
-                        ?? throw new PhoneException("no picker " + w[1]);
-                    picker.SelectedIndex = int.Parse(w[2]);
+                    Numbered<Picker>(w[1], p => p.Title, "picker").SelectedIndex = int.Parse(w[2]);
                     break;
                 case "date":
-                    var dates = Visible(Top() ?? throw new PhoneException("no page shown")).OfType<DatePicker>().ToList();
-                    var date = dates.FirstOrDefault(d => Same(d.StyleId, w[1]) || Same((dates.IndexOf(d) + 1).ToString(), w[1]))
-                        ?? throw new PhoneException("no date picker " + w[1]);
-                    date.Date = DateTime.ParseExact(w[2], "yyyy-MM-dd", CultureInfo.InvariantCulture);
+                    Numbered<DatePicker>(w[1], d => null, "date picker").Date = DateTime.ParseExact(w[2], "yyyy-MM-dd", CultureInfo.InvariantCulture);
                     break;
                 case "back":
                     if (!(TopLevel()?.SendBackButtonPressed() ?? false))
@@ -370,6 +364,14 @@ namespace StandInPhone
 
         static T Find<T>(Func<T, bool> match) where T : Element
             => Visible(Top() ?? throw new PhoneException("no page shown")).OfType<T>().FirstOrDefault(match);
+
+        /// <summary>A view of its kind on screen by its title, name or number on screen.</summary>
+        static T Numbered<T>(string field, Func<T, string> title, string kind) where T : View
+        {
+            var all = Visible(Top() ?? throw new PhoneException("no page shown")).OfType<T>().ToList();
+            return all.FirstOrDefault(v => Same(title(v), field) || Same(v.StyleId, field) || Same((all.IndexOf(v) + 1).ToString(), field))
+                ?? throw new PhoneException($"no {kind} {field}");
+        }
 
         static bool Same(string a, string b) => a != null && string.Equals(a.Trim(), b.Trim(), StringComparison.OrdinalIgnoreCase);
 

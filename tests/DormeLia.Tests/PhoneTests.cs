@@ -27,10 +27,11 @@ namespace DormeLia.Tests
             TestServer.EnsureStartedAsync().GetAwaiter().GetResult();
         }
 
-        /// <summary>The login of a new install; with a denial, the first location request is denied once and granted in the settings.</summary>
+        /// <summary>The login of a new install.</summary>
         private static string[] LogIn(string user, string password) =>
             new[] { "type EditUsername " + user, "type EditPassword " + password, "tap Log in" };
 
+        /// <summary>Consent, verification and the walkthrough; with a denial, the first location request is denied once and granted in the settings.</summary>
         private static IEnumerable<string> WalkThrough(bool denyOnce) =>
             new[] { "tap I agree", "tap Next", "tap Start setup", "tap Next" }
                 .Concat(denyOnce ? new[] { "deny", "dialog yes", "allow", "tap Next" } : new[] { "allow" })
@@ -46,7 +47,6 @@ namespace DormeLia.Tests
             {
                 if (!_folders.TryGetValue(user, out var folder))
                 {
-                    TestServer.EnsureStartedAsync().GetAwaiter().GetResult();
                     var (output, data) = Run(null, LogIn(user, password).Concat(WalkThrough(false)).Append("screen").ToArray());
                     Assert.Contains("[MainPage]", output);
                     _folders[user] = folder = data;
