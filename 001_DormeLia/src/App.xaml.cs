@@ -47,7 +47,7 @@ namespace DormeLia
 
                     if (t.IsCompleted)
                     {
-                        IAppJobInfo jobinf = t?.Result;
+                        IAppJobInfo jobinf = t.IsFaulted ? null : t.Result;
                         if (jobinf == null)
                         {
                             // With no stored record, a new one with Id 1 is created so later

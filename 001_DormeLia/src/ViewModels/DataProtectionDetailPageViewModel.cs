@@ -66,11 +66,11 @@ namespace DormeLia.ViewModels
 
 
         /// <summary>
-        /// Does nothing when only one page is on the stack.
+        /// Does nothing when only one page is on the stack (a flyout's detail stack).
         /// </summary>
         public async void OnBackClick()
         {
-            if (Application.Current.MainPage.Navigation.NavigationStack.Count > 1)
+            if ((Application.Current.MainPage is FlyoutPage detailOwner ? detailOwner.Detail : Application.Current.MainPage).Navigation.NavigationStack.Count > 1)
             {
                 if (Application.Current.MainPage is FlyoutPage flyoutPage)
                 {

@@ -47,10 +47,15 @@ namespace DormeLia.ViewModels
             AppUser.FinishParticipationText = Reason;
             AppUser.ProjectState = ProjectStep.Finish;
 
+            var spinnerShown = false;
             try
             {
                 await PopupNavigation.Instance.PushAsync(new LoadingSpinner());
-                await DoLogin().ConfigureAwait(true);
+                spinnerShown = true;
+                // A login that did not reach the server (no network, a failed request) is tried
+                // once more, as after a failure below.
+                if (await DoLogin().ConfigureAwait(true) <= LoginState.Failed)
+                    await DoLogin().ConfigureAwait(true);
             }
             catch (Exception ex)
             {
@@ -62,9 +67,10 @@ namespace DormeLia.ViewModels
             }
             finally
             {
-                // The spinner is always closed and the app returns to the main page, whatever the
-                // login result.
-                await PopupNavigation.Instance.PopAsync(false);
+                // The spinner, if shown, is closed and the app returns to the main page, whatever
+                // the login result.
+                if (spinnerShown)
+                    await PopupNavigation.Instance.PopAsync(false);
                 Application.Current.MainPage = new NavigationPage(new MainPage())
                                                    {
                                                        BarBackground = Brush.White

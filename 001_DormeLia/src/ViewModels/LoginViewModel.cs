@@ -103,9 +103,11 @@ namespace DormeLia.ViewModels
             // Stays TokenFalse if both attempts fail, which shows the sign-in failed message.
             var state = LoginState.TokenFalse;
 
+            var spinnerShown = false;
             try
             {
                 await PopupNavigation.Instance.PushAsync(new LoadingSpinner());
+                spinnerShown = true;
                 state = await DoLogin().ConfigureAwait(true);
             }
             catch (Exception ex)
@@ -117,8 +119,9 @@ namespace DormeLia.ViewModels
             }
             finally
             {
-                // The spinner is closed before any alert so the alert is not covered.
-                await PopupNavigation.Instance.PopAsync(false);
+                // The spinner, if shown, is closed before any alert so the alert is not covered.
+                if (spinnerShown)
+                    await PopupNavigation.Instance.PopAsync(false);
             }
 
 

@@ -115,10 +115,9 @@ namespace DormeLia.ViewModels
 
                 if (AppUser.FinishParticipation)
                 {
-                    // Unlike the constructor, this branch leaves EndBoxTextSecondParagraphVisible
-                    // as it was. In the constructor it is set to false.
                     ShowEndBoxInfo = false;
                     EndBoxText = AppResources.EndBoxText2;
+                    EndBoxTextSecondParagraphVisible = false;
                 }
                 else
                 {
@@ -577,6 +576,12 @@ namespace DormeLia.ViewModels
                     Text = AppResources.TimelineInstallationText
                 };
             }
+            else
+            {
+                // A permission error text from an earlier call goes; HandlePermissionIssue sets it
+                // again while a permission is still missing.
+                TrackingTimeline.Text = AppResources.TimelineInstallationText;
+            }
 
             if (OpenSurveyTimeline == null)
             {
@@ -589,8 +594,8 @@ namespace DormeLia.ViewModels
             else
             {
                 // Text is reassigned on existing items so that a changed reference day is picked
-                // up on OnAppearing. Only this item and the reference-day title are refreshed; the
-                // other items keep the text they were created with.
+                // up on OnAppearing. Only this item, the tracking item and the reference-day title
+                // are refreshed; the other items keep the text they were created with.
                 OpenSurveyTimeline.Text = string.Format(AppResources.TimelineSurveyText, referenceDay.AddDays(-1).ToString("d"));
             }
 
@@ -641,8 +646,8 @@ namespace DormeLia.ViewModels
         { 
             ShowPermissionBox = true;
             SetTimelineItemParameter(TrackingTimeline, TimelineType.Error);
-            // This overwrites the tracking text permanently. No later code restores the
-            // installation text on this instance, even after permissions are granted.
+            // HandleText restores the installation text on the next call once permissions are
+            // granted.
             TrackingTimeline.Text = AppResources.TimelinePermissionText;
         }
 

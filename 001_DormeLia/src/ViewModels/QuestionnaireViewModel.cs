@@ -60,14 +60,18 @@ namespace DormeLia.ViewModels
                 // Participate step already in place.
                 Login.AppUser.ProjectState = ProjectStep.Participate;
                 HandleReferenceDay.EvaluateStateAndReferenceDay();
+                var spinnerShown = false;
                 try
                 {
                     // DoLogin catches its own exceptions, so this catch mainly covers a failing
-                    // PushAsync. Login is then tried once more without the spinner.
+                    // PushAsync. Login is then tried once more without the spinner, as it is after
+                    // a login that did not reach the server.
                     try
                     {
                         await PopupNavigation.Instance.PushAsync(new LoadingSpinner(null), true);
-                        await this.DoLogin().ConfigureAwait(true);
+                        spinnerShown = true;
+                        if (await this.DoLogin().ConfigureAwait(true) <= LoginState.Failed)
+                            await this.DoLogin().ConfigureAwait(true);
                     }
                     catch (Exception ex)
                     {
@@ -78,9 +82,10 @@ namespace DormeLia.ViewModels
                 }
                 finally
                 {
-                    // Runs whatever the login result is. The login state is never checked, so the
-                    // screen always switches.
-                    await PopupNavigation.Instance.PopAsync(false);
+                    // Runs whatever the login result is, so the screen always switches; the
+                    // spinner is closed only if it was shown.
+                    if (spinnerShown)
+                        await PopupNavigation.Instance.PopAsync(false);
                     // The reference-day value decides whether the user sees NewReferenceDay or the
                     // main page.
                     if (Login.AppUser.ReferenceDayChangeShow != ReferenceDayChange.None)
@@ -97,12 +102,15 @@ namespace DormeLia.ViewModels
                 Login.AppUser.FinishParticipation = true;
                 Login.AppUser.FinishParticipationText = "C37";
                 Login.AppUser.ProjectState = ProjectStep.Finish;
+                var spinnerShown = false;
                 try
                 {
                     try
                     {
                         await PopupNavigation.Instance.PushAsync(new LoadingSpinner(null), true);
-                        await this.DoLogin().ConfigureAwait(true);
+                        spinnerShown = true;
+                        if (await this.DoLogin().ConfigureAwait(true) <= LoginState.Failed)
+                            await this.DoLogin().ConfigureAwait(true);
                     }
                     catch (Exception ex)
                     {
@@ -113,7 +121,8 @@ namespace DormeLia.ViewModels
                 }
                 finally
                 {
-                    await PopupNavigation.Instance.PopAsync(false);
+                    if (spinnerShown)
+                        await PopupNavigation.Instance.PopAsync(false);
                     Application.Current.MainPage = new NavigationPage(new MainPage()) { BarBackground = Brush.White };
                 }
             }
@@ -123,12 +132,15 @@ namespace DormeLia.ViewModels
                 Login.AppUser.FinishParticipation = true;
                 Login.AppUser.FinishParticipationText = "C38";
                 Login.AppUser.ProjectState = ProjectStep.Finish;
+                var spinnerShown = false;
                 try
                 {
                     try
                     {
                         await PopupNavigation.Instance.PushAsync(new LoadingSpinner(null), true);
-                        await this.DoLogin().ConfigureAwait(true);
+                        spinnerShown = true;
+                        if (await this.DoLogin().ConfigureAwait(true) <= LoginState.Failed)
+                            await this.DoLogin().ConfigureAwait(true);
                     }
                     catch (Exception ex)
                     {
@@ -139,7 +151,8 @@ namespace DormeLia.ViewModels
                 }
                 finally
                 {
-                    await PopupNavigation.Instance.PopAsync(false);
+                    if (spinnerShown)
+                        await PopupNavigation.Instance.PopAsync(false);
                     Application.Current.MainPage = new NavigationPage(new MainPage()) { BarBackground = Brush.White };
                 }
             }

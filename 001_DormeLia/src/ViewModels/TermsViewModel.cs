@@ -73,8 +73,8 @@ namespace DormeLia.ViewModels
         /// </summary>
         public async void OnBackClick()
         {
-            // Does nothing when the root stack holds one page or fewer.
-            if (Application.Current.MainPage.Navigation.NavigationStack.Count > 1)
+            // Does nothing when the stack (a flyout's detail stack) holds one page or fewer.
+            if ((Application.Current.MainPage is FlyoutPage detailOwner ? detailOwner.Detail : Application.Current.MainPage).Navigation.NavigationStack.Count > 1)
             {
                 if (Application.Current.MainPage is FlyoutPage flyoutPage)
                 {

@@ -55,12 +55,15 @@ namespace DormeLia.ViewModels
                         Login.AppUser.ProjectState = ProjectStep.Launched;
                         HandleReferenceDay.EvaluateStateAndReferenceDay();
 
+                        var spinnerShown = false;
                         try
                         {
-                            // The spinner is pushed before the login so the finally block always
-                            // has a popup to pop; if PushAsync itself throws, PopAsync still runs.
+                            // The finally block pops the spinner only once it is shown; a login
+                            // that did not reach the server is tried once more.
                             await PopupNavigation.Instance.PushAsync(new LoadingSpinner(), true);
-                            await DoLogin().ConfigureAwait(true);
+                            spinnerShown = true;
+                            if (await DoLogin().ConfigureAwait(true) <= LoginState.Failed)
+                                await DoLogin().ConfigureAwait(true);
                         }
                         catch (Exception exception)
                         {
@@ -72,7 +75,8 @@ namespace DormeLia.ViewModels
                         }
                         finally
                         {
-                            await PopupNavigation.Instance.PopAsync(false);
+                            if (spinnerShown)
+                                await PopupNavigation.Instance.PopAsync(false);
                             // MainPage is replaced rather than pushed, so the web page is no
                             // longer on any navigation stack.
                             Application.Current.MainPage = new NavigationPage(new MainPage()) { BarBackground = Brush.White };
@@ -84,10 +88,13 @@ namespace DormeLia.ViewModels
                         // The returned user is discarded here, unlike the newDateErr branch, which
                         // assigns it back to Login.AppUser.
                         HandleReferenceDay.SetNewReferenceDay(Login.AppUser, true);
+                        var spinnerShown = false;
                         try
                         {
                             await PopupNavigation.Instance.PushAsync(new LoadingSpinner(), true);
-                            await DoLogin().ConfigureAwait(true);
+                            spinnerShown = true;
+                            if (await DoLogin().ConfigureAwait(true) <= LoginState.Failed)
+                                await DoLogin().ConfigureAwait(true);
                         }
                         catch (Exception exception)
                         {
@@ -97,7 +104,8 @@ namespace DormeLia.ViewModels
                         }
                         finally
                         {
-                            await PopupNavigation.Instance.PopAsync(false);
+                            if (spinnerShown)
+                                await PopupNavigation.Instance.PopAsync(false);
                             // ReferenceDayChangeShow is read after the login, so it reflects
                             // whatever the login refreshed, not only the local SetNewReferenceDay
                             // call.
@@ -119,10 +127,13 @@ namespace DormeLia.ViewModels
                         Console.WriteLine(Login.AppUser.ReferenceDayChangeShow);
                         Console.WriteLine(Login.AppUser.ProjectState);
                         
+                        var spinnerShown = false;
                         try
                         {
                             await PopupNavigation.Instance.PushAsync(new LoadingSpinner(), true);
-                            await DoLogin().ConfigureAwait(true);
+                            spinnerShown = true;
+                            if (await DoLogin().ConfigureAwait(true) <= LoginState.Failed)
+                                await DoLogin().ConfigureAwait(true);
                         }
                         catch (Exception exception)
                         {
@@ -135,7 +146,8 @@ namespace DormeLia.ViewModels
                             Console.WriteLine(Login.AppUser.ReferenceDayChangeShow);
                             Console.WriteLine(Login.AppUser.ProjectState);
 
-                            await PopupNavigation.Instance.PopAsync(false);
+                            if (spinnerShown)
+                                await PopupNavigation.Instance.PopAsync(false);
                             
                             if (Login.AppUser.ReferenceDayChangeShow != ReferenceDayChange.NoChange)
                             {

@@ -111,10 +111,13 @@ namespace DormeLia.ViewModels
                 // Verification is set to false before the login, so the login call runs with the
                 // rejected state already on the user.
                 Login.AppUser.Verification = false;
+                var spinnerShown = false;
                 try
                 {
                     await PopupNavigation.Instance.PushAsync(new LoadingSpinner(), true);
-                    await DoLogin().ConfigureAwait(true);
+                    spinnerShown = true;
+                    if (await DoLogin().ConfigureAwait(true) <= LoginState.Failed)
+                        await DoLogin().ConfigureAwait(true);
                 }
                 catch (Exception exception)
                 {
@@ -125,9 +128,10 @@ namespace DormeLia.ViewModels
                 }
                 finally
                 {
-                    // The spinner is always removed and the failed page is pushed regardless of
-                    // the login result.
-                    await PopupNavigation.Instance.PopAsync(false);
+                    // The spinner, if shown, is removed and the failed page is pushed regardless
+                    // of the login result.
+                    if (spinnerShown)
+                        await PopupNavigation.Instance.PopAsync(false);
                     await Application.Current.MainPage.Navigation.PushAsync(new VerificationFailedPage());
                 }
             }

@@ -53,12 +53,21 @@ namespace DormeLia.Views
                     _token = ApiConnection.BearerToken;
                     if (string.IsNullOrEmpty(_token))
                     {
-                        await ApiConnection.Init(AppResourcesLib.JsonFile);
-                        _token = await ApiConnection.GetTokenAsync(DormeLia.BLL_Track.Login.AppUser.Username, DormeLia.BLL_Track.Login.AppUser.Password);
-                        ApiConnection.BearerToken = _token;
-                        // The new token's expiry is recorded so other callers can tell when to
-                        // refresh it.
-                        ApiConnection.TokenExpiryDate = DateTime.Now.AddSeconds(ApiConnection.CookielifetimeSeconds);
+                        try
+                        {
+                            await ApiConnection.Init(AppResourcesLib.JsonFile);
+                            _token = await ApiConnection.GetTokenAsync(DormeLia.BLL_Track.Login.AppUser.Username, DormeLia.BLL_Track.Login.AppUser.Password);
+                            ApiConnection.BearerToken = _token;
+                            // The new token's expiry is recorded so other callers can tell when to
+                            // refresh it.
+                            ApiConnection.TokenExpiryDate = DateTime.Now.AddSeconds(ApiConnection.CookielifetimeSeconds);
+                        }
+                        catch (Exception ex)
+                        {
+                            // Without a token the retry loop below asks for one again.
+                            SentrySdk.CaptureException(ex);
+                            ErrorHandler.WriteErrorMessage(ErrorHandler.CreateErrorString(ex), AppMessagetype.Error, "Validation Page", "WebViewElement_Navigating");
+                        }
                     }
                     else
                     {
@@ -83,8 +92,8 @@ namespace DormeLia.Views
                 Device.InvokeOnMainThreadAsync(() =>
                 {
                     vm.HandleWebViewInput(data);
+                    scriptStarted = false;
                 });
-                scriptStarted = false;
             }
         }
 
