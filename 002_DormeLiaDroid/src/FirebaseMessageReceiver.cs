@@ -15,14 +15,14 @@ namespace DormeLia.Droid
     public class FirebaseMessageReceiver : FirebaseMessagingService
     {
         const string TAG = "MyFirebaseMsgService";
-        // Handles data messages first; the notification payload is used only when Data is null.
+        // Handles data messages first; the notification payload is used only when Data is empty.
         public override void OnMessageReceived(RemoteMessage message)
         {
             try
             {
                 ErrorHandler.WriteErrorMessage("Notification Received", AppMessagetype.Info, "FirebaseMessageReceiver", "OnMessageReceived");
 
-                if (message.Data != null)
+                if (message.Data != null && message.Data.Count > 0)
                 {
                     // A "title" key takes priority over "message"; "body" must also be present or
                     // the indexer throws, which the catch below records.

@@ -136,8 +136,8 @@ namespace Firebase.Messaging
     public class RemoteMessage : Java.Lang.Object
     {
         readonly Notification _notification;
-        /// <summary>A message with data (may be null) and a notification payload (may be null).</summary>
-        public RemoteMessage(IDictionary<string, string> data, Notification notification) { Data = data; _notification = notification; }
+        /// <summary>A message with data (none: an empty map, as Firebase gives) and a notification payload (may be null).</summary>
+        public RemoteMessage(IDictionary<string, string> data, Notification notification) { Data = data ?? new Dictionary<string, string>(); _notification = notification; }
         public IDictionary<string, string> Data { get; }
         public Notification GetNotification() => _notification;
 

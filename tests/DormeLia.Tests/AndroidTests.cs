@@ -277,6 +277,10 @@ namespace DormeLia.Tests
             var notification = Phone.NotificationManager.Notifications[901];
             Assert.Equal(("default", "Questionnaire", "Please answer today's questions"), (notification.ChannelId, notification.Title, notification.Text));
             Assert.Equal("android.intent.action.MAIN", notification.ContentIntent.Intent.Action);
+
+            // A message with only a notification payload (its data map is empty) is shown too.
+            Assert.True(Phone.Push(new Firebase.Messaging.RemoteMessage(null, new Firebase.Messaging.RemoteMessage.Notification("Reminder", "Carry your phone today"))));
+            Assert.Equal("Carry your phone today", Phone.NotificationManager.Notifications[901].Text);
         }
 
         [Fact]
