@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using DormeLia.Common.Model;
 using Sentry;
 using DormeLia.DAL;
+using Xamarin.Essentials;
 
 namespace DormeLia.BLL_Track
 {
@@ -23,6 +24,11 @@ namespace DormeLia.BLL_Track
         /// </summary>
         private static DbConnection _dbCon;
         private static readonly SemaphoreSlim userSaveLock = new SemaphoreSlim(1, 1);
+        /// <summary>
+        /// The user's password is kept under this key in the device's secure storage (encrypted
+        /// by the Android keystore), not in the User table.
+        /// </summary>
+        private const string PasswordKey = "Password";
 
         public static string DatabasePath { get; set; }
         public static string DatabaseName { get; set; }
@@ -306,6 +312,10 @@ namespace DormeLia.BLL_Track
                 try
                 {
                     await _dbCon.AddUpdateUser(user);
+                    if (!String.IsNullOrEmpty(user.Password))
+                    {
+                        await SecureStorage.SetAsync(PasswordKey, user.Password);
+                    }
                 }
                 catch (SQLiteException sqlEx)
                 {
@@ -349,6 +359,18 @@ namespace DormeLia.BLL_Track
                     var user = await _dbCon.Table<User>().FirstOrDefaultAsync();
                     if (user != null)
                     {
+                        // A password that an earlier version stored in the table moves to the
+                        // secure storage, and the table's copy is cleared.
+                        user.Password = await SecureStorage.GetAsync(PasswordKey);
+                        if (user.Password == null && (await _dbCon.GetTableInfoAsync("User")).Exists(c => c.Name == "Password"))
+                        {
+                            user.Password = await _dbCon.ExecuteScalarAsync<string>("select Password from User where UId = ?", user.UId);
+                            if (!String.IsNullOrEmpty(user.Password))
+                            {
+                                await SecureStorage.SetAsync(PasswordKey, user.Password);
+                            }
+                            await _dbCon.ExecuteAsync("update User set Password = null");
+                        }
                         // The first Device row is attached whether or not it belongs to this user,
                         // because there is no key filter.
                         var device = await _dbCon.Table<Device>().FirstOrDefaultAsync();

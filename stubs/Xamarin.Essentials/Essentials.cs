@@ -1,7 +1,8 @@
 // Stand-in for Xamarin.Essentials, whose net10.0 build throws for everything the
 // app uses: only the members the app calls. The network state is the phone's
 // (settable by the host); app package files are read from the Assets folder
-// beside the program. Browser and Clipboard keep what the app gave them for the host.
+// beside the program. Browser and Clipboard keep what the app gave them for the host;
+// SecureStorage keeps its values in the app's data folder.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -60,6 +61,26 @@ namespace Xamarin.Essentials
         {
             Text = text;
             TextSet?.Invoke(text);
+            return Task.CompletedTask;
+        }
+    }
+
+    /// <summary>
+    /// The phone's secure storage, which Android keeps encrypted under a key of its keystore: here
+    /// a file a key in the app's data folder (MyDocuments, where the database lies).
+    /// </summary>
+    public static class SecureStorage
+    {
+        static string FileOf(string key) =>
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), ".securestorage", key);
+
+        public static Task<string> GetAsync(string key) =>
+            Task.FromResult(File.Exists(FileOf(key)) ? File.ReadAllText(FileOf(key)) : null);
+
+        public static Task SetAsync(string key, string value)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(FileOf(key)));
+            File.WriteAllText(FileOf(key), value ?? throw new ArgumentNullException(nameof(value)));
             return Task.CompletedTask;
         }
     }

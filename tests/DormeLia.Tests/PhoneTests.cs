@@ -137,6 +137,8 @@ namespace DormeLia.Tests
             var user = Stored<User>(data);
             Assert.Equal((TestServer.Participant, LoginState.ACTIVE), (user.Username, user.Login));
             Assert.Equal(Stored<Device>(data).DeviceId, TestServer.Store.Find(TestServer.Participant).Device.DeviceId);
+            // The password is kept in the phone's secure storage, never in the database file.
+            Assert.DoesNotContain(TestServer.ParticipantPassword, System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(Path.Combine(data, "Documents", "GeoTracker"))));
         }
 
         [Fact]

@@ -18,6 +18,8 @@ namespace DormeLia.Common.Model
         public int UId { get; set; }
         public int Id { get; set; }
         public string Username { get; set; }
+        // Kept in the device's secure storage (DbHandler), never in the table.
+        [Ignore]
         public string Password { get; set; }
         public LoginState Login { get; set; }
         public ProjectStep ProjectState { get; set; }
