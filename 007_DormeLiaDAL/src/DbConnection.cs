@@ -132,7 +132,7 @@ namespace DormeLia.DAL
 
         public async Task DeleteAppString(string id)
         {
-            await ExecuteAsync("Delete from AppString where Id <= ?", id);
+            await ExecuteAsync("Delete from AppString where Id = ?", id);
         }
 
         public async Task DeleteAppStringOfLanguage(string id, string language)

@@ -43,6 +43,22 @@ namespace DormeLia.Tests
         }
 
         /// <summary>
+        /// DbConnection.DeleteAppString compared Id with "&lt;=", so deleting one text id deleted
+        /// every id that sorts before it as well.
+        /// </summary>
+        [Fact]
+        public async Task AppStringDelete_RemovesOnlyThatId()
+        {
+            await CoreTests.Clear<AppString>();
+            await DbHandler.InsertAsync(new AppString { Id = "DataProtectionUrl", Language = "de", Text = "dp-de" });
+            await DbHandler.InsertAsync(new AppString { Id = "InfoUrl", Language = "de", Text = "info-de" });
+
+            await new DAL.DbConnection(TestApp.DataFolder).DeleteAppString("InfoUrl");
+
+            Assert.Equal("DataProtectionUrl", Assert.Single(CoreTests.Rows<AppString>()).Id);
+        }
+
+        /// <summary>
         /// SetNewReferenceDay logged Login.AppUser's flag instead of its user's, so it threw for a
         /// user passed in while none is loaded.
         /// </summary>
