@@ -13,7 +13,7 @@ namespace DormeLia.BLL_Track
     /// </summary>
     public static class AppStringHelper
     {
-        private static readonly SemaphoreSlim DbSemaphore = new SemaphoreSlim(5);
+        private static readonly SemaphoreSlim DbSemaphore = new SemaphoreSlim(1);
         /// <summary>
         /// Returns the text for the requested language, else the German text, else null. An empty
         /// text counts as missing, so it also falls through to German.

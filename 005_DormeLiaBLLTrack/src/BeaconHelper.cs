@@ -17,7 +17,7 @@ namespace DormeLia.BLL_Track
     /// </summary>
     public static class BeaconHelper
     {
-        static SemaphoreSlim _mSemaphore = new SemaphoreSlim(5);
+        static SemaphoreSlim _mSemaphore = new SemaphoreSlim(1);
         /// <summary>
         /// Set when an existing zone's Uuid, Major or Minor changes. It is never reset here, so
         /// whoever reads it must clear it.

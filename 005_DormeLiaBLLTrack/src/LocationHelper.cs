@@ -16,10 +16,10 @@ namespace DormeLia.BLL_Track
     public static class LocationHelper
     {
         /// <summary>
-        /// Allows up to five concurrent refreshes, so it does not serialise the delete, insert and
-        /// update steps between callers.
+        /// Allows one refresh at a time, so the delete, insert and update steps of two callers do
+        /// not interleave.
         /// </summary>
-        private static readonly SemaphoreSlim DbSemaphore = new SemaphoreSlim(5);
+        private static readonly SemaphoreSlim DbSemaphore = new SemaphoreSlim(1);
 
         /// <summary>
         /// GEt closest Georegions
@@ -279,7 +279,7 @@ namespace DormeLia.BLL_Track
         /// Sync LocationParameter from Api
         /// </summary>
         /// <returns></returns>
-        static SemaphoreSlim _mSemaphore = new SemaphoreSlim(5);
+        static SemaphoreSlim _mSemaphore = new SemaphoreSlim(1);
         public static async Task RefreshLocationParameterAsync(List<LocationParameter> locationParameters)
         {
             try

@@ -10,10 +10,10 @@ namespace DormeLia.BLL_Track
     public class ReferenceDayHelper
     {
         /// <summary>
-        /// Up to five refreshes may run together, so this limits concurrency rather than giving
-        /// exclusive access.
+        /// One refresh runs at a time, so two refreshes cannot both find a new day missing and
+        /// both insert it.
         /// </summary>
-        private static readonly SemaphoreSlim _mSemaphore = new SemaphoreSlim(5);
+        private static readonly SemaphoreSlim _mSemaphore = new SemaphoreSlim(1);
         public static async Task RefreshReferenceDaysAsyncTask(List<ReferenceDate> days)
         {
             try

@@ -59,6 +59,37 @@ namespace DormeLia.Tests
         }
 
         /// <summary>
+        /// Refreshes were let in five at a time, so two arriving together both found the new
+        /// strings missing and both inserted them.
+        /// </summary>
+        [Fact]
+        public async Task AppStringRefreshes_ArrivingTogether_StoreEachStringOnce()
+        {
+            await CoreTests.Clear<AppString>();
+            List<AppString> Strings() => Enumerable.Range(1, 20).Select(i => new AppString { Id = "Text" + i, Language = "de", Text = "t" }).ToList();
+
+            await Task.WhenAll(AppStringHelper.RefreshDbAppString(Strings()), AppStringHelper.RefreshDbAppString(Strings()));
+
+            Assert.Equal(20, CoreTests.Rows<AppString>().Count);
+        }
+
+        /// <summary>
+        /// Likewise two reference-day refreshes both found new days missing; one's insert then
+        /// failed on the key or overwrote the other's, so days kept the earlier refresh's date.
+        /// </summary>
+        [Fact]
+        public async Task ReferenceDayRefreshes_ArrivingTogether_KeepTheLast()
+        {
+            await CoreTests.Clear<ReferenceDate>();
+            var today = DateTime.Now.Date;
+            List<ReferenceDate> Days(int days) => Enumerable.Range(1, 20).Select(i => new ReferenceDate { ReferenceId = i, Date = today.AddDays(days) }).ToList();
+
+            await Task.WhenAll(ReferenceDayHelper.RefreshReferenceDaysAsyncTask(Days(1)), ReferenceDayHelper.RefreshReferenceDaysAsyncTask(Days(2)));
+
+            Assert.All(CoreTests.Rows<ReferenceDate>(), d => Assert.Equal(today.AddDays(2), d.Date));
+        }
+
+        /// <summary>
         /// SetNewReferenceDay logged Login.AppUser's flag instead of its user's, so it threw for a
         /// user passed in while none is loaded.
         /// </summary>
