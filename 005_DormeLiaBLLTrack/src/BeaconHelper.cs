@@ -133,13 +133,6 @@ namespace DormeLia.BLL_Track
                 {
                     if (item.Longitude != null && item.Latitude != null)
                     {
-                        // Zones with a negative coordinate get a tiny distance, so they sort ahead
-                        // of every measured zone regardless of position.
-                        if (item.Longitude < 0 || item.Latitude < 0)
-                        {
-                            item.Distance = 0.00001;
-                            continue;
-                        }
                         item.Distance = Haversine.Calculate(latitude, longitude, (double)item.Latitude, (double)item.Longitude);
                     }
                     else

@@ -140,6 +140,22 @@ namespace DormeLia.Tests
         }
 
         /// <summary>
+        /// Beacon zones with a negative coordinate got a fixed tiny distance, so a zone west of
+        /// Greenwich ranked nearest wherever the phone was.
+        /// </summary>
+        [Fact]
+        public async Task BeaconZones_WestOfGreenwich_RankByDistance()
+        {
+            await CoreTests.Clear<BeaconRegion>();
+            await DbHandler.InsertAsync(new BeaconRegion { Id = 1, Uuid = "u1", Latitude = 40.71, Longitude = -74.01 });
+            await DbHandler.InsertAsync(new BeaconRegion { Id = 2, Uuid = "u2", Latitude = 47.37, Longitude = 8.54 });
+
+            var ranked = await BeaconHelper.CreateBeaconRegionListAsync(47.38, 8.53);
+
+            Assert.Equal(new[] { 2, 1 }, ranked.Select(r => r.Id));
+        }
+
+        /// <summary>
         /// DbHandler.AddUpdateUser dropped a save that arrived while another was still running, so
         /// the later user data was lost.
         /// </summary>
