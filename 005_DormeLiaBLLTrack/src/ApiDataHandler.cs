@@ -405,15 +405,14 @@ namespace DormeLia.BLL_Track
         }
 
         /// <summary>
-        /// Nulls out empty lists and returns INTERVAL_SKIP only when every list is empty or null is
-        /// not involved. A list that is null already counts as data, because the else branch runs.
-        /// Accelerometers are not checked.
+        /// Nulls out empty lists and returns INTERVAL_SKIP only when every list, the accelerometers
+        /// included, is empty or null.
         /// </summary>
         public static UploadType UploadValidationData(IUserLogin userLogin, UploadType uploadType)
         {
             var localType = UploadType.INTERVAL_SKIP;
 
-            if (userLogin.BeaconPings != null && userLogin.BeaconPings.Count == 0)
+            if (userLogin.BeaconPings == null || userLogin.BeaconPings.Count == 0)
             {
                 userLogin.BeaconPings = null;
             }
@@ -422,7 +421,7 @@ namespace DormeLia.BLL_Track
                 localType = uploadType;
             }
 
-            if (userLogin.GeofencePings != null && userLogin.GeofencePings.Count == 0)
+            if (userLogin.GeofencePings == null || userLogin.GeofencePings.Count == 0)
             {
                 userLogin.GeofencePings = null;
             }
@@ -431,7 +430,7 @@ namespace DormeLia.BLL_Track
                 localType = uploadType;
             }
 
-            if (userLogin.GeoPoints != null && userLogin.GeoPoints.Count == 0)
+            if (userLogin.GeoPoints == null || userLogin.GeoPoints.Count == 0)
             {
                 userLogin.GeoPoints = null;
             }
@@ -440,7 +439,7 @@ namespace DormeLia.BLL_Track
                 localType = uploadType;
             }
 
-            if (userLogin.AppMessages != null && userLogin.AppMessages.Count == 0)
+            if (userLogin.AppMessages == null || userLogin.AppMessages.Count == 0)
             {
                 userLogin.AppMessages = null;
             }
@@ -449,11 +448,16 @@ namespace DormeLia.BLL_Track
                 localType = uploadType;
             }
 
-            if (userLogin.MotionActivities != null && userLogin.MotionActivities.Count == 0)
+            if (userLogin.MotionActivities == null || userLogin.MotionActivities.Count == 0)
             {
                 userLogin.MotionActivities = null;
             }
             else
+            {
+                localType = uploadType;
+            }
+
+            if ((userLogin as UserLogin)?.Accelerometers?.Count > 0)
             {
                 localType = uploadType;
             }

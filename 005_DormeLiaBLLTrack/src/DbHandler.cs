@@ -19,7 +19,7 @@ namespace DormeLia.BLL_Track
     {
         /// <summary>
         /// This is the single connection for the whole process. It is set once and never replaced
-        /// or closed here, even after errors.
+        /// or closed here, even after errors; only a failed initialisation clears it again.
         /// </summary>
         private static DbConnection _dbCon;
         private static readonly SemaphoreSlim userSaveLock = new SemaphoreSlim(1, 1);
@@ -57,13 +57,14 @@ namespace DormeLia.BLL_Track
                     // The path and name are stored before the connection is built, so later retry
                     // checks have values even if construction throws.
                     _dbCon = new DbConnection(databasePath, databaseName);
-                    // If table creation fails, _dbCon stays set and is not rolled back. Later
-                    // calls then skip initialisation and work against a partly created schema.
                     await CreateDbTablesAsync();
                 }
             }
             catch (Exception ex)
             {
+                // A failed table creation leaves no connection, so a later call initialises again
+                // and creates the missing tables.
+                _dbCon = null;
                 SentrySdk.CaptureException(ex);
                 ErrorHandler.WriteErrorMessage(ErrorHandler.CreateErrorString(ex), AppMessagetype.DbMessage, "DBHandler", "InitDBConnection");
                 // The exception is rethrown after logging, so a failed start-up is visible to the

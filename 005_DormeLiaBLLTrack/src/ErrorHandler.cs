@@ -5,6 +5,7 @@ using Plugin.DeviceInfo;
 using Sentry;
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace DormeLia.BLL_Track
@@ -19,6 +20,7 @@ namespace DormeLia.BLL_Track
         /// them in one batch and clears the list.
         /// </summary>
         public static List<AppMessageInfo> SyncList = new List<AppMessageInfo>();
+        private static readonly SemaphoreSlim syncListLock = new SemaphoreSlim(1, 1);
         /// <summary>
         /// Insert messages to Db
         /// </summary>
@@ -114,7 +116,7 @@ namespace DormeLia.BLL_Track
                 AddToSyncList(msg);
 
                 //Sync error message
-                AddErrorHandlerException(ex, "WriteErrorMessage");
+                AddErrorHandlerException(ex, "WriteInformationLog");
             }
         }
 
@@ -177,17 +179,19 @@ namespace DormeLia.BLL_Track
         }
 
         /// <summary>
-        /// async void like WriteMessageToDb; the list is cleared only after the batch insert has
-        /// completed.
+        /// async void like WriteMessageToDb; one flush runs at a time, and after the batch insert
+        /// has completed only the messages it took are removed from the list.
         /// </summary>
         private static async void InsertSyncList()
         {
+            await syncListLock.WaitAsync();
             try
             {
                 if (SyncList != null && SyncList.Count > 0)
                 {
-                    await DbHandler.InsertListAsync(SyncList, true);
-                    SyncList.Clear();
+                    var batch = new List<AppMessageInfo>(SyncList);
+                    await DbHandler.InsertListAsync(batch, true);
+                    SyncList.RemoveRange(0, batch.Count);
                 }
             }
             catch (Exception ex)
@@ -196,6 +200,10 @@ namespace DormeLia.BLL_Track
                 // On a failed batch the list is not cleared and this error is appended, so the
                 // next flush retries everything.
                 AddErrorHandlerException(ex, "InsertSyncList");
+            }
+            finally
+            {
+                syncListLock.Release();
             }
         }
 
