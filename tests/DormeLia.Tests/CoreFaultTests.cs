@@ -43,6 +43,53 @@ namespace DormeLia.Tests
         }
 
         /// <summary>
+        /// DbConnection.DeleteAppString compared Id with "&lt;=", so deleting one text id deleted
+        /// every id that sorts before it as well.
+        /// </summary>
+        [Fact]
+        public async Task AppStringDelete_RemovesOnlyThatId()
+        {
+            await CoreTests.Clear<AppString>();
+            await DbHandler.InsertAsync(new AppString { Id = "DataProtectionUrl", Language = "de", Text = "dp-de" });
+            await DbHandler.InsertAsync(new AppString { Id = "InfoUrl", Language = "de", Text = "info-de" });
+
+            await new DAL.DbConnection(TestApp.DataFolder).DeleteAppString("InfoUrl");
+
+            Assert.Equal("DataProtectionUrl", Assert.Single(CoreTests.Rows<AppString>()).Id);
+        }
+
+        /// <summary>
+        /// Refreshes were let in five at a time, so two arriving together both found the new
+        /// strings missing and both inserted them.
+        /// </summary>
+        [Fact]
+        public async Task AppStringRefreshes_ArrivingTogether_StoreEachStringOnce()
+        {
+            await CoreTests.Clear<AppString>();
+            List<AppString> Strings() => Enumerable.Range(1, 20).Select(i => new AppString { Id = "Text" + i, Language = "de", Text = "t" }).ToList();
+
+            await Task.WhenAll(AppStringHelper.RefreshDbAppString(Strings()), AppStringHelper.RefreshDbAppString(Strings()));
+
+            Assert.Equal(20, CoreTests.Rows<AppString>().Count);
+        }
+
+        /// <summary>
+        /// Likewise two reference-day refreshes both found new days missing; one's insert then
+        /// failed on the key or overwrote the other's, so days kept the earlier refresh's date.
+        /// </summary>
+        [Fact]
+        public async Task ReferenceDayRefreshes_ArrivingTogether_KeepTheLast()
+        {
+            await CoreTests.Clear<ReferenceDate>();
+            var today = DateTime.Now.Date;
+            List<ReferenceDate> Days(int days) => Enumerable.Range(1, 20).Select(i => new ReferenceDate { ReferenceId = i, Date = today.AddDays(days) }).ToList();
+
+            await Task.WhenAll(ReferenceDayHelper.RefreshReferenceDaysAsyncTask(Days(1)), ReferenceDayHelper.RefreshReferenceDaysAsyncTask(Days(2)));
+
+            Assert.All(CoreTests.Rows<ReferenceDate>(), d => Assert.Equal(today.AddDays(2), d.Date));
+        }
+
+        /// <summary>
         /// SetNewReferenceDay logged Login.AppUser's flag instead of its user's, so it threw for a
         /// user passed in while none is loaded.
         /// </summary>
@@ -90,6 +137,22 @@ namespace DormeLia.Tests
 
             await LocationHelper.RefreshDbGeofencingZones(Zones());
             Assert.False(LocationHelper.ValueChanged);
+        }
+
+        /// <summary>
+        /// Beacon zones with a negative coordinate got a fixed tiny distance, so a zone west of
+        /// Greenwich ranked nearest wherever the phone was.
+        /// </summary>
+        [Fact]
+        public async Task BeaconZones_WestOfGreenwich_RankByDistance()
+        {
+            await CoreTests.Clear<BeaconRegion>();
+            await DbHandler.InsertAsync(new BeaconRegion { Id = 1, Uuid = "u1", Latitude = 40.71, Longitude = -74.01 });
+            await DbHandler.InsertAsync(new BeaconRegion { Id = 2, Uuid = "u2", Latitude = 47.37, Longitude = 8.54 });
+
+            var ranked = await BeaconHelper.CreateBeaconRegionListAsync(47.38, 8.53);
+
+            Assert.Equal(new[] { 2, 1 }, ranked.Select(r => r.Id));
         }
 
         /// <summary>
