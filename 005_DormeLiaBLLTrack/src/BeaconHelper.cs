@@ -133,6 +133,14 @@ namespace DormeLia.BLL_Track
                 {
                     if (item.Longitude != null && item.Latitude != null)
                     {
+                        // Zones with a coordinate outside the valid range get a tiny distance, so
+                        // they sort ahead of every measured zone regardless of position; west and
+                        // south of zero are measured like any other place.
+                        if (item.Longitude < -180 || item.Latitude < -90)
+                        {
+                            item.Distance = 0.00001;
+                            continue;
+                        }
                         item.Distance = Haversine.Calculate(latitude, longitude, (double)item.Latitude, (double)item.Longitude);
                     }
                     else
