@@ -75,7 +75,7 @@ namespace DormeLia.BLL_Android
         /// Builds one summary record for a window: first sample time, per-axis average, max, min
         /// and population standard deviation.
         /// </summary>
-        private async void SaveSensorData(List<Accelerometer> _workingaccelerometerList)
+        private async Task SaveSensorData(List<Accelerometer> _workingaccelerometerList)
         {
             // An empty or null window produces no record and leaves lastmin and lastmax unchanged.
             if (_workingaccelerometerList == null || _workingaccelerometerList.Count==0)
@@ -110,11 +110,11 @@ namespace DormeLia.BLL_Android
             if (NormUpper > 2.5 && lastmax < 2.5 && lastmax > 0)
             {
                 TrackingService.GetCurrentLocation(false, false, false);
-                if(Login.AppUser.Login==LoginState.LoggedIn)
+                if(Login.AppUser?.Login==LoginState.LoggedIn)
                 {
                    ErrorHandler.WriteErrorMessage("Sensor Change Low to High", AppMessagetype.Debug, "AccelerometerHandler", "OnSensorChanged");
                 }
-                if (TrackingService.Currentparameters.Activity == ActivityType.Driving)
+                if (TrackingService.Currentparameters?.Activity == ActivityType.Driving)
                 {
                    TrackingService.ChangeLocationParameterRequest(TrackingService.LocParameters.Where(x => x.Activity == ActivityType.Walking).FirstOrDefault(), null);
                 }
@@ -124,11 +124,11 @@ namespace DormeLia.BLL_Android
             if (NormLower < -2.5 && lastmin > -2.5 && lastmin < 0)
             {
                 TrackingService.GetCurrentLocation(false, false, false);
-                if (Login.AppUser.Login == LoginState.LoggedIn)
+                if (Login.AppUser?.Login == LoginState.LoggedIn)
                 {
                     ErrorHandler.WriteErrorMessage("Sensor Change Low to High", AppMessagetype.Debug, "AccelerometerHandler", "OnSensorChanged");
                 }
-                if (TrackingService.Currentparameters.Activity == ActivityType.Driving)
+                if (TrackingService.Currentparameters?.Activity == ActivityType.Driving)
                 {
                     TrackingService.ChangeLocationParameterRequest(TrackingService.LocParameters.Where(x => x.Activity == ActivityType.Walking).FirstOrDefault(), null);
                 }

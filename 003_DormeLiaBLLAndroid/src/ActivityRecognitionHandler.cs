@@ -32,11 +32,12 @@ namespace DormeLia.BLL_Android
         {
             try
             {
-                // Any earlier registration is removed first so the same intent is not registered
-                // twice.
+                // Any earlier registration, of either kind, is removed first so the same intent is
+                // not registered twice and no periodic updates are left behind.
                 if (pendingIntent != null)
                 {
                     StopActivityRecognition();
+                    StopContiniousActivityRecognition();
                 }
 
                 Intent intent = new Intent(context, typeof(ActivityChangeReceiver));
@@ -130,8 +131,9 @@ namespace DormeLia.BLL_Android
                 ActivityUpdateReceiver.CurrentActivity = null;
                 if (pendingIntent != null)
                 {
-                    // Stops periodic updates only; a transition registration held in the same
-                    // field is replaced without being removed first.
+                    // Stops both kinds, so a transition registration held in the same field is
+                    // removed before the field is replaced.
+                    StopActivityRecognition();
                     StopContiniousActivityRecognition();
                 }
 

@@ -159,7 +159,7 @@ namespace DormeLia.BLL_Android
                             .SetContentTitle(title)
                             .SetSmallIcon(Resource.Drawable.ic_notification)
                             .SetAutoCancel(true)
-                            .SetStyle(new NotificationCompat.BigTextStyle())
+                            .SetStyle(new NotificationCompat.BigTextStyle().BigText(body))
                             .SetPriority(NotificationCompat.PriorityDefault)
                             .SetNumber(1)
                             .SetContentIntent(pendingIntentTest);

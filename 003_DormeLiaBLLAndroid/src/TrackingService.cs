@@ -422,6 +422,9 @@ namespace DormeLia.BLL_Android
         {
             base.OnDestroy();
             TrackingService.IsServiceRunning = false;
+            // StartBeaconService adds this instance again when the service is created anew.
+            BeaconMg?.RemoveMonitorNotifier(this);
+            BeaconMg?.RemoveRangeNotifier(this);
         }
         public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
         {
@@ -736,17 +739,23 @@ namespace DormeLia.BLL_Android
         }
 
         public static bool CurrentlyCalculating {get; set;}
+        private static object _lockCalculateobject = new object();
 
         static async Task CalculateCurrentBeacons(double latitude, double longitude, int take, BeaconManager beaconMg, bool restartAllRegions)
         {
             var line = 0;
+            var calculating = false;
             try
             {
                 // A call made while another calculation is running is skipped, not queued; it is
                 // also skipped when a location changes.
-                if (!CurrentlyCalculating)
+                lock (_lockCalculateobject)
                 {
-                    CurrentlyCalculating = true;
+                    if (!CurrentlyCalculating)
+                        CurrentlyCalculating = calculating = true;
+                }
+                if (calculating)
+                {
                     TrackingStarter.CheckDb();
                     if (Login.AppUser == null)
                     {
@@ -791,7 +800,9 @@ namespace DormeLia.BLL_Android
             }
             finally
             {
-                CurrentlyCalculating = false;
+                // Only the call that set the busy flag clears it; a skipped call leaves it set.
+                if (calculating)
+                    CurrentlyCalculating = false;
             }
         }
 
@@ -921,12 +932,15 @@ namespace DormeLia.BLL_Android
                 var regionid = region.Id1.ToString();
                 ICollection<Beacon> rangedBeacons;
                 // Entries are taken out once read, so each fetch only sees beacons gathered since
-                // the previous fetch.
-                if (_rangedBeacons.TryGetValue(regionid.ToString(), out rangedBeacons))
+                // the previous fetch. The ranging callbacks write under the same lock.
+                lock (_lockobject)
                 {
-                    var rangedBeaconsList = rangedBeacons.ToList();
-                    _rangedBeacons.Remove(regionid.ToString());
-                    return rangedBeaconsList;
+                    if (_rangedBeacons.TryGetValue(regionid.ToString(), out rangedBeacons))
+                    {
+                        var rangedBeaconsList = rangedBeacons.ToList();
+                        _rangedBeacons.Remove(regionid.ToString());
+                        return rangedBeaconsList;
+                    }
                 }
             }
             catch (System.Exception ex)

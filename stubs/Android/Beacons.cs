@@ -80,6 +80,8 @@ namespace AltBeaconOrg.BoundBeacon
 
         public void AddMonitorNotifier(IMonitorNotifier notifier) { lock (MonitorNotifiers) if (!MonitorNotifiers.Contains(notifier)) MonitorNotifiers.Add(notifier); }
         public void AddRangeNotifier(IRangeNotifier notifier) { lock (RangeNotifiers) if (!RangeNotifiers.Contains(notifier)) RangeNotifiers.Add(notifier); }
+        public bool RemoveMonitorNotifier(IMonitorNotifier notifier) { lock (MonitorNotifiers) return MonitorNotifiers.Remove(notifier); }
+        public bool RemoveRangeNotifier(IRangeNotifier notifier) { lock (RangeNotifiers) return RangeNotifiers.Remove(notifier); }
 
         /// <summary>Starts watching a region; if beacons of it are in sight already, it is entered.</summary>
         public void StartMonitoring(Region region)

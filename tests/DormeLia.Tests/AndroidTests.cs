@@ -173,6 +173,25 @@ namespace DormeLia.Tests
         }
 
         [Fact]
+        public async Task AccelerometerSpike_WhileDrivingWithNoUserSignedIn_AppliesWalkingParameters()
+        {
+            var context = await FreshPhoneAsync();
+            await TrackingStarter.StartServices(true, context);
+            Phone.SendActivityTransition(DetectedActivity.InVehicle, ActivityTransition.ActivityTransitionEnter);
+            await WaitFor(() => TrackingService.IsInVehicle, "the vehicle flag");
+            using (var db = new SQLiteConnection(Path.Combine(TestApp.DataFolder, "GeoTracker"), true))
+                db.DeleteAll<User>();
+            Login.AppUser = null;
+
+            Phone.SendSensor(SensorType.LinearAcceleration, 1f, 1f, 1f);
+            await Task.Delay(10100);
+            Phone.SendSensor(SensorType.LinearAcceleration, 3f, 3f, 3f);
+
+            var walking = await DbHandler.GetLocationParameterAsync(ActivityType.Walking);
+            await WaitFor(() => TrackingService.LocRequest.Interval == walking.Interval, "the walking parameters");
+        }
+
+        [Fact]
         public async Task PeriodicJob_UploadsTheStoredDataToTheServer()
         {
             var context = await FreshPhoneAsync();
@@ -202,6 +221,36 @@ namespace DormeLia.Tests
             Assert.Equal((GeofenceType.Enter, "1", 101, 47.3769), (enter.Type, enter.Identifier, enter.UserId, enter.Latitude));
             Assert.Equal(47.38, exit.Latitude);
             Assert.Equal(2, Rows<GeofencePing>().Count);
+        }
+
+        [Fact]
+        public async Task RegionCheck_SkippedWhileAnotherRuns_LeavesItMarkedBusy()
+        {
+            var context = await FreshPhoneAsync();
+            await TrackingStarter.StartServices(true, context);
+            await WaitFor(() => !TrackingService.CurrentlyCalculating, "the start's region check");
+
+            var first = TrackingService.CheckIfRegionsChanged(47.37, 8.54, context);
+            await TrackingService.CheckIfRegionsChanged(47.37, 8.54, context);
+
+            Assert.True(TrackingService.CurrentlyCalculating);
+            await first;
+            Assert.False(TrackingService.CurrentlyCalculating);
+        }
+
+        [Fact]
+        public async Task ServiceCreatedAgain_OnlyTheNewServiceWatchesBeacons()
+        {
+            var context = await FreshPhoneAsync();
+            var intent = new Intent(context, typeof(TrackingService));
+            context.StartForegroundService(intent);
+            Assert.True(context.StopService(intent));
+
+            context.StartForegroundService(intent);
+
+            var service = Phone.Services[typeof(TrackingService)];
+            Assert.Same(service, Assert.Single(Phone.BeaconManager.MonitorNotifiers));
+            Assert.Same(service, Assert.Single(Phone.BeaconManager.RangeNotifiers));
         }
 
         [Fact]
@@ -249,6 +298,21 @@ namespace DormeLia.Tests
             Assert.Equal(recognising, ActivityRecognitionClient.TransitionRequests.Count == 1);
             Assert.Equal(recognising, Phone.SensorManager.TriggerListeners.Count == 1);
             Assert.Single(Phone.FusedLocation.Requests);
+        }
+
+        [Fact]
+        public async Task ActivityRecognition_PeriodicAndTransitionUpdatesReplaceEachOther()
+        {
+            var context = await FreshPhoneAsync();
+            await TrackingStarter.StartServices(true, context);
+
+            TrackingService.Acr.StartContiniousActivityRecognition(context);
+            Assert.Empty(ActivityRecognitionClient.TransitionRequests);
+            Assert.Single(ActivityRecognitionClient.UpdateRequests);
+
+            TrackingService.Acr.StartActivityRecognition(context);
+            Assert.Empty(ActivityRecognitionClient.UpdateRequests);
+            Assert.Single(ActivityRecognitionClient.TransitionRequests);
         }
 
         [Fact]
