@@ -65,9 +65,9 @@ namespace DormeLia.BLL_Android
             try
             {
                 // Calls less than one minute after the previous accepted call return at once, so
-                // bursts of triggers start the services only once. LastRun starts three minutes in
-                // the past so the first call always passes.
-                if (LastRun > System.DateTime.Now.AddMinutes(-1))
+                // bursts of triggers start the services only once; a forced start always passes.
+                // LastRun starts three minutes in the past so the first call always passes.
+                if (!forceStart && LastRun > System.DateTime.Now.AddMinutes(-1))
                 {
                     return;
                 }

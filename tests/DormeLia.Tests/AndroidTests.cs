@@ -201,7 +201,7 @@ namespace DormeLia.Tests
 
             var job = Assert.Single(Phone.RunJobs());
 
-            Assert.Contains((28, false), job.Finished);
+            await WaitFor(() => job.Finished.Contains((28, false)), "the job to finish");
             await WaitFor(() => TestServer.Store.Find(TestServer.Participant).Uploads.TryGetValue("GeoPoints", out var points) && points.ContainsKey(id), "the upload");
             await WaitFor(() => Rows<GeoPoint>().All(p => p.Id != id), "the uploaded row to be removed");
         }

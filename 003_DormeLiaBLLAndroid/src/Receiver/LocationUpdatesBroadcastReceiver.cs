@@ -79,8 +79,8 @@ namespace DormeLia.BLL_Android.Receiver
                                 {
                                     // While idle, a jump of more than 100 between consecutive
                                     // fixes switches to the InVehicle parameters; a missing
-                                    // coordinate counts as 0.
-                                    if (Haversine.Calculate(_lastLatitude, _lastLongitude, geoP?.Latitude ?? 0, geoP?.Longitude ?? 0) > 100)
+                                    // coordinate counts as 0. The first fix has nothing to compare.
+                                    if (_lastLatitude != -1 && Haversine.Calculate(_lastLatitude, _lastLongitude, geoP?.Latitude ?? 0, geoP?.Longitude ?? 0) > 100)
                                     {
                                         // Logs only until the first accurate fix of this batch has
                                         // been seen.
@@ -99,9 +99,9 @@ namespace DormeLia.BLL_Android.Receiver
                             if (geoP.Longitude.HasValue)
                                 _lastLongitude = geoP.Longitude.Value;
 
-                            // Only the first fix with accuracy under 500 updates the shared last
-                            // positions, so an earlier imprecise fix in the batch is skipped.
-                            if (first && loc.HasAccuracy && loc.Accuracy < 500)
+                            // Each fix with accuracy under 500 updates the shared last positions,
+                            // so they end on the newest accurate fix and imprecise ones are skipped.
+                            if (loc.HasAccuracy && loc.Accuracy < 500)
                             {
                                 first = false;
                                 TrackingStarter.LastLatitude = loc.Latitude;
@@ -128,7 +128,6 @@ namespace DormeLia.BLL_Android.Receiver
 
         }
 
-        // InputSource is set to GeoSource.IOS although the fix comes from Android.
         private IGeoPoint CreateGeoPoint(global::Android.Locations.Location loc)
         {
             return new GeoPoint()
@@ -141,7 +140,7 @@ namespace DormeLia.BLL_Android.Receiver
                 HorizontalAccuracy = loc.Accuracy,
                 Altitude = loc.Altitude,
                 Course = loc.Bearing,
-                InputSource = GeoSource.IOS,
+                InputSource = GeoSource.Android,
                 Speed = loc.Speed
             };
         }

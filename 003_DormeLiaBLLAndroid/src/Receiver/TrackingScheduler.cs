@@ -23,6 +23,7 @@ namespace DormeLia.BLL_Android.Receiver
         {
             ErrorHandler.WriteErrorMessage($"JobScheduler Start", AppMessagetype.Debug, "TrackingScheduler", "OnStartJob");
             var context = global::Android.App.Application.Context;
+            Task t = Task.CompletedTask;
             // AppStart lets one run be skipped, presumably when the app itself just started
             // tracking; it is reset below so the next run does the work.
             if (!AppStart)
@@ -31,7 +32,7 @@ namespace DormeLia.BLL_Android.Receiver
                 {
                     // Work is started on the thread pool and not awaited; failures inside the task
                     // are reported by LogExceptions rather than by the catch below.
-                    var t = Task.Run(async () =>
+                    t = Task.Run(async () =>
                      {
                          await TrackingStarter.StartServices(false, context);
                          if (Login.AppUser == null || Login.AppUser.Id == 0)
@@ -60,9 +61,9 @@ namespace DormeLia.BLL_Android.Receiver
                 }
             }
             AppStart = false;
-            // The job is marked finished right away with no reschedule, even though the background
-            // task may still be running.
-            JobFinished(jobParams, false);
+            // true: the job runs on; it is marked finished, with no reschedule, once the background
+            // task has ended.
+            t.ContinueWith(_ => JobFinished(jobParams, false));
             return true;
         }
 
