@@ -15,7 +15,7 @@ namespace DormeLia.Views
         public MainPage()
         {
 
-            // NavigationPage'in kendi başlık çubuğunu (NavBar) etkinleştiriyoruz.
+            // The NavigationPage's own title bar is shown.
             NavigationPage.SetHasNavigationBar(this, true);
 
             // The context is set before InitializeComponent so the XAML bindings find the view

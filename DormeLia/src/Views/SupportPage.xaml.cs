@@ -25,7 +25,7 @@ namespace DormeLia.Views
         {
             base.OnAppearing();
 
-            // 페이지 열리면 커서 감
+            // The cursor goes to the name entry when the page opens.
             EditName.Focus();
         }
     }
