@@ -8,13 +8,13 @@ namespace DormeLia.Views
     public partial class NewReferenceDay : ContentPage
     {
         /// <summary>
-        /// The validation caller is handed on to the view model.
+        /// The caller's kind is handed on to the view model.
         /// </summary>
-        public NewReferenceDay(CallNewReferenceDay callFromValidationModul)
+        public NewReferenceDay(CallNewReferenceDay callType)
         {
             // BindingContext is set before InitializeComponent, so compiled bindings find the view
             // model on first load.
-            BindingContext = new NewReferenceDayViewModel(callFromValidationModul);
+            BindingContext = new NewReferenceDayViewModel(callType);
             InitializeComponent();
         }
     }

@@ -72,7 +72,7 @@ namespace DormeLia.Views
         }
         private void GoToSpecific(Int16 index)
         {
-            CurrentPage = Children[(int)index];
+            CurrentPage = Children[index];
         }
 
         async Task Close()
@@ -150,10 +150,10 @@ namespace DormeLia.Views
                                 break;
                             }
                     }
-                    var hln = await vm.PermissionHandling();
-                    if (hln == WalkthroughMove.moveNext)
+                    var move = await vm.PermissionHandling();
+                    if (move == WalkthroughMove.moveNext)
                         await GoToStep();
-                    else if (hln == WalkthroughMove.moveSpecific)
+                    else if (move == WalkthroughMove.moveSpecific)
                         GoToSpecific((Int16)vm.Step);
                 }
             }

@@ -24,13 +24,13 @@ namespace DormeLia.Views
 
         private async Task GoToStep()
         {
-            var currentPage = Children.IndexOf(CurrentPage);
-            var pageCount = 0;
+            var currentIndex = Children.IndexOf(CurrentPage);
+            var nextIndex = 0;
             // On the last page there is no next child, so moving on finishes the walkthrough.
-            if (currentPage < Children.Count - 1)
+            if (currentIndex < Children.Count - 1)
             {
-                pageCount = currentPage + 1;
-                CurrentPage = Children[pageCount];
+                nextIndex = currentIndex + 1;
+                CurrentPage = Children[nextIndex];
             }
             else
             {

@@ -75,14 +75,14 @@ namespace DormeLia.Views.Templates
 
         public Color ButtonBackgroundColor2
         {
-            get { return (Color)(GetValue(ButtonBackgroundColorProperty2)); }
-            set { SetValue(ButtonBackgroundColorProperty2, value); }
+            get { return (Color)(GetValue(ButtonBackgroundColor2Property)); }
+            set { SetValue(ButtonBackgroundColor2Property, value); }
         }
 
         /// <summary>
         /// Same rule as ButtonBackgroundColorProperty, but it applies to the skip button.
         /// </summary>
-        public static BindableProperty ButtonBackgroundColorProperty2 = BindableProperty.Create(nameof(ButtonBackgroundColor2), typeof(Color), typeof(WalkthroughAndroidStepTemplate), Color.FromHex("#6092BB"),
+        public static BindableProperty ButtonBackgroundColor2Property = BindableProperty.Create(nameof(ButtonBackgroundColor2), typeof(Color), typeof(WalkthroughAndroidStepTemplate), Color.FromHex("#6092BB"),
            BindingMode.OneWay, propertyChanged: (bindable, oldValue, newValue) =>
                ((WalkthroughAndroidStepTemplate)bindable).SecondaryActionButton.BackgroundColor = (Color)newValue
            );
