@@ -37,7 +37,7 @@ namespace DormeLia.ViewModels
         /// <summary>
         /// OnClick
         /// </summary>
-        public async void OnClick(object i)
+        public async void OnClick(object obj)
         {
             if (Device.RuntimePlatform == Device.iOS)
             {

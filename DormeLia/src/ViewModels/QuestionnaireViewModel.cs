@@ -68,7 +68,7 @@ namespace DormeLia.ViewModels
                     // a login that did not reach the server.
                     try
                     {
-                        await PopupNavigation.Instance.PushAsync(new LoadingSpinner(null), true);
+                        await PopupNavigation.Instance.PushAsync(new LoadingSpinner(), true);
                         spinnerShown = true;
                         if (await this.DoLogin().ConfigureAwait(true) <= LoginState.Failed)
                             await this.DoLogin().ConfigureAwait(true);
@@ -107,7 +107,7 @@ namespace DormeLia.ViewModels
                 {
                     try
                     {
-                        await PopupNavigation.Instance.PushAsync(new LoadingSpinner(null), true);
+                        await PopupNavigation.Instance.PushAsync(new LoadingSpinner(), true);
                         spinnerShown = true;
                         if (await this.DoLogin().ConfigureAwait(true) <= LoginState.Failed)
                             await this.DoLogin().ConfigureAwait(true);
@@ -137,7 +137,7 @@ namespace DormeLia.ViewModels
                 {
                     try
                     {
-                        await PopupNavigation.Instance.PushAsync(new LoadingSpinner(null), true);
+                        await PopupNavigation.Instance.PushAsync(new LoadingSpinner(), true);
                         spinnerShown = true;
                         if (await this.DoLogin().ConfigureAwait(true) <= LoginState.Failed)
                             await this.DoLogin().ConfigureAwait(true);

@@ -699,7 +699,7 @@ namespace DormeLia.ViewModels
         public async Task<WalkthroughMove> PermissionHandling()
         {
            /// If require a special action to move on for next step.
-            if ((int)Step > (int)LastStep)
+            if (Step > LastStep)
             {
 
                 /// Location App Permission
@@ -884,7 +884,7 @@ namespace DormeLia.ViewModels
                 changeLocationText = true;
 
                 /// If permission is good to go move on next step.
-                if (LocationPermission == LocationStateAndroidDetail.SetForeground && (int)Step > (int)LastStep)
+                if (LocationPermission == LocationStateAndroidDetail.SetForeground && Step > LastStep)
                 {
                     return WalkthroughMove.moveNext;
                 }
@@ -903,7 +903,7 @@ namespace DormeLia.ViewModels
                 {
                     GeneralLocationText = AppResources.WalkthroughTextLocationGeneralSet;
                     /// If permission is good to go move on next step.
-                    if ((int)Step > (int)LastStep)
+                    if (Step > LastStep)
                     {
                         return WalkthroughMove.moveNext;
                     }
@@ -921,7 +921,7 @@ namespace DormeLia.ViewModels
                     PushText = AppResources.WalkthroughTextPushSet;
 
                     /// If permission is good to go move on next step.
-                    if ((int)Step > (int)LastStep)
+                    if (Step > LastStep)
                     {
                         return WalkthroughMove.moveNext;
                     }
@@ -944,7 +944,7 @@ namespace DormeLia.ViewModels
                     ActivityRecognitionText = AppResources.WalkthroughTextActivityiOSSet;
                     // The step is not available here, so it is never shown. Forward, the flow
                     // moves on.
-                    if ((int)Step > (int)LastStep)
+                    if (Step > LastStep)
                     {
                         return WalkthroughMove.moveNext;
                     }

@@ -62,7 +62,7 @@ namespace DormeLia.ViewModels
             End,
         }
 
-        public event PropertyChangedEventHandler PropertyChanged = (e, i) => { };
+        public event PropertyChangedEventHandler PropertyChanged = (sender, args) => { };
 
         private string locationText = DormeLia.Resx.AppResources.WalkthroughTextLocationiOS;
         private string locationTextSettings = DormeLia.Resx.AppResources.WalkthroughTextLocationiOS;
@@ -560,8 +560,7 @@ namespace DormeLia.ViewModels
             {
                 if (CrossDeviceInfo.Current.VersionNumber.Major >= 13)
                 {
-                    string endtextios13 = DormeLia.Resx.AppResources.WalkthroughTextEnd13;
-                    EndText = endtextios13;
+                    EndText = DormeLia.Resx.AppResources.WalkthroughTextEnd13;
                 }
                 else
                 {

@@ -98,7 +98,7 @@ namespace Footprints.ViewModels
 
         public async void OnSubmit()
         {
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 // Anything other than Always counts as missing, so a when-in-use grant also resets
                 // onboarding.
