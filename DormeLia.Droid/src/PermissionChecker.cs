@@ -48,12 +48,8 @@ namespace DormeLia.Droid
             get
             {
                 var activity = CrossCurrentActivity.Current?.Activity;
-                if (activity is null)
-                {
-                    activity = null;
-                }
 
-                if ((int)Build.VERSION.SdkInt >= 23)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
                 {
                     LocationStateAndroidDetail result = Permissions.CheckPermissions(activity);
 
@@ -61,7 +57,7 @@ namespace DormeLia.Droid
                     {
                         // On API 28 and lower, "never ask again" is reported as LocationAlways
                         // rather than as the detailed check result.
-                        if((int)Build.VERSION.SdkInt <= 28 && Permissions.IsNeverAskAgainChecked(activity))
+                        if(Build.VERSION.SdkInt <= BuildVersionCodes.P && Permissions.IsNeverAskAgainChecked(activity))
                             return LocationStateAndroidDetail.LocationAlways;
                         else
                             return result;
@@ -86,10 +82,6 @@ namespace DormeLia.Droid
         public void RequestLocationPermission(bool startService = true)
         {
             var activity = CrossCurrentActivity.Current?.Activity;
-            if (activity is null)
-            {
-                activity = null;
-            }
             Permissions permissions = new();
             permissions.RequestPermissions(activity);
         }
@@ -97,10 +89,6 @@ namespace DormeLia.Droid
         public void RequestLocationPermissionAndroidBackground()
         {
             var activity = CrossCurrentActivity.Current?.Activity;
-            if (activity is null)
-            {
-                activity = null;
-            }
             Permissions.RequestPermissionForBackgroundLocationWithoutMessage(activity);
         }
 
@@ -111,12 +99,8 @@ namespace DormeLia.Droid
         private LocationStateAndroid PermissionGranted()
         {
             var activity = CrossCurrentActivity.Current?.Activity;
-            if (activity is null)
-            {
-                activity = null;
-            }
 
-            if ((int)Build.VERSION.SdkInt >= 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 if (Permissions.CheckPermissions(activity) != LocationStateAndroidDetail.LocationOk)
                 {
@@ -151,10 +135,6 @@ namespace DormeLia.Droid
         public void RequestGeneralLocationSettings()
         {
             var activity = CrossCurrentActivity.Current?.Activity;
-            if (activity is null)
-            {
-                activity = null;
-            }          
             Permissions permissions = new();
             permissions.RequestGeneralLocation(activity);
         }
@@ -168,10 +148,6 @@ namespace DormeLia.Droid
         public bool CheckBluetoothPermission()
         {
             var activity = CrossCurrentActivity.Current?.Activity;
-            if (activity is null)
-            {
-                activity = null;
-            }
 
             BluetoothControll bluetooth = new();
             return bluetooth.CheckPermission(activity);
@@ -238,11 +214,11 @@ namespace DormeLia.Droid
         /// </summary>
         public short ServiceMessage()
         {
-            if ((int)Build.VERSION.SdkInt >= 27)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.OMr1)
             {
                 return 27;
             }
-            else if ((int)Build.VERSION.SdkInt >= 26)
+            else if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 return 26;
             }
@@ -292,8 +268,7 @@ namespace DormeLia.Droid
         public async Task<LocationStateAndroid> IsMotionPermissionGrantedAndroid()
         {
             MotionPermissions permissions = new();
-            LocationStateAndroid checkResult = await permissions.CheckMotionPermission(CrossCurrentActivity.Current.Activity);
-            return checkResult;
+            return await permissions.CheckMotionPermission(CrossCurrentActivity.Current.Activity);
         }
 
         public LocationStateAndroid IsMotionPermissionGranted()

@@ -82,7 +82,7 @@ namespace Android.OS
         internal void PutAll(Bundle other) { if (other != null) lock (other._values) foreach (var kv in other._values) Put(kv.Key, kv.Value); }
     }
 
-    public enum BuildVersionCodes { O = 26, Q = 29, R = 30, S = 31 }
+    public enum BuildVersionCodes { M = 23, O = 26, OMr1 = 27, P = 28, Q = 29, R = 30, S = 31, SV2 = 32 }
 
     public static class Build
     {
