@@ -32,8 +32,8 @@ namespace DormeLia.Droid
                         var body = message.Data["body"];
                         if (!string.IsNullOrEmpty(title))
                         {
-                            Message message1 = new Message();
-                            message1.SendLocalNotifiactionNormalChannel(title, body);
+                            Message localMessage = new Message();
+                            localMessage.SendLocalNotifiactionNormalChannel(title, body);
                         }
                     }
                     else if (message.Data.ContainsKey("message"))
@@ -43,8 +43,8 @@ namespace DormeLia.Droid
                         var body = message.Data["message"];
                         if (!string.IsNullOrEmpty(title))
                         {
-                            Message message1 = new Message();
-                            message1.SendLocalNotifiactionNormalChannel(title, body);
+                            Message localMessage = new Message();
+                            localMessage.SendLocalNotifiactionNormalChannel(title, body);
                         }
                     }
 
@@ -68,10 +68,10 @@ namespace DormeLia.Droid
                 {
                     var body = message.GetNotification().Body;
                     var title = message.GetNotification().Title;
-                    Message message1 = new Message();
+                    Message localMessage = new Message();
                     // The fixed app name is used as the title; the payload title is read but not
                     // shown.
-                    message1.SendLocalNotifiactionNormalChannel("GARSATOR", body);
+                    localMessage.SendLocalNotifiactionNormalChannel("GARSATOR", body);
                 }
 
                 NotificationHandler.MessageReceived();

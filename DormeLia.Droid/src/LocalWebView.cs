@@ -18,8 +18,7 @@ namespace DormeLia.Droid
 
             using (StreamReader sr = new StreamReader(assetManager.Open(file)))
             {
-                string content = sr.ReadToEnd();
-                return content;
+                return sr.ReadToEnd();
             }
         }
     }

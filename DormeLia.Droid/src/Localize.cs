@@ -31,7 +31,6 @@ namespace DormeLia.Droid
             {
                 
                 ci = new System.Globalization.CultureInfo(netLanguage);
-                ;
             }
             catch (CultureNotFoundException)
             {

@@ -152,11 +152,10 @@ namespace DormeLia.Droid
 
                 // The database lives in the app's documents folder; the notification channel is
                 // created only after the database init has finished.
-                var dbInitSuccessfull = await MainTracker.InitAsync(path);
+                await MainTracker.InitAsync(path);
                 var notification = new NotificationHelper(ApplicationContext);
                 notification.IsPlayServicesAvailable();
                 notification.CreateNotificationChannel();
-                var devid = Login.AppUser?.Username ?? "0";
             }));
         }
 
