@@ -1,3 +1,4 @@
+using Android;
 using Android.App;
 using Android.Content;
 using Android.Gms.Common.Apis;
@@ -74,8 +75,8 @@ namespace DormeLia.BLL_Android
         {
             // Fine location is checked first, so a missing fine permission is reported even when
             // background is also missing.
-            if ((int)ContextCompat.CheckSelfPermission(context, _permission) !=
-                (int)Android.Content.PM.Permission.Granted)
+            if (ContextCompat.CheckSelfPermission(context, _permission) !=
+                Android.Content.PM.Permission.Granted)
             {
                 return LocationStateAndroidDetail.NoLocationPermission;
             }
@@ -84,7 +85,7 @@ namespace DormeLia.BLL_Android
             // versions count as fully granted once fine location is held.
             if (global::Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Q)
             {
-                if ((int)ContextCompat.CheckSelfPermission(context, _backgroundpermission) != (int)Android.Content.PM.Permission.Granted)
+                if (ContextCompat.CheckSelfPermission(context, _backgroundpermission) != Android.Content.PM.Permission.Granted)
                 {
                     return LocationStateAndroidDetail.NoBackgroundPermission;
                 }
@@ -199,10 +200,9 @@ namespace DormeLia.BLL_Android
                 }
                 else
                 {
-                    // Raw level 32 is used instead of a named constant; it picks the Android
-                    // 12L-and-later wording, while R up to 31 gets the Android 11 text and older
-                    // versions the base text.
-                    if ((int)global::Android.OS.Build.VERSION.SdkInt >= 32)
+                    // Android 12L (SV2) and later get the 12L wording, while R up to 31 gets the
+                    // Android 11 text and older versions the base text.
+                    if (global::Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.SV2)
                     {
                         Message.ShowHTMLOkButtonMessage(CrossCurrentActivity.Current.Activity, AppResourcesLib.LocationSettingsHeader9, AppResourcesLib.LocationSettingsText12, () =>
                         {
@@ -255,8 +255,8 @@ namespace DormeLia.BLL_Android
 
         public static bool IsNeverAskAgainChecked(Activity activity)
         {
-            if ((int)ContextCompat.CheckSelfPermission(activity, _permission) !=
-                (int)Android.Content.PM.Permission.Granted)
+            if (ContextCompat.CheckSelfPermission(activity, _permission) !=
+                Android.Content.PM.Permission.Granted)
             {
                 // Without fine location this returns false, even if the user blocked that prompt.
                 return false;
@@ -264,8 +264,8 @@ namespace DormeLia.BLL_Android
 
             // This is true only when fine location is granted, background is denied on Q or later,
             // and the system would no longer show a rationale. Below Q it is always false.
-            if (global::Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Q && (int)ContextCompat.CheckSelfPermission(activity, _backgroundpermission) !=
-                (int)Android.Content.PM.Permission.Granted
+            if (global::Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Q && ContextCompat.CheckSelfPermission(activity, _backgroundpermission) !=
+                Android.Content.PM.Permission.Granted
                 && !ActivityCompat.ShouldShowRequestPermissionRationale(activity, _backgroundpermission))
             {
                 return true;
