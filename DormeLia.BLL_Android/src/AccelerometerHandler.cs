@@ -28,7 +28,7 @@ namespace DormeLia.BLL_Android
         /// <summary>
         /// Starts ten minutes in the past so the very first sensor event already triggers a flush.
         /// </summary>
-        private DateTime _lastcnt = DateTime.Now.AddMinutes(-10);
+        private DateTime _lastFlush = DateTime.Now.AddMinutes(-10);
 
         public AccelerometerHandler(Android.Content.Context context)
         {
@@ -60,9 +60,9 @@ namespace DormeLia.BLL_Android
 
             // A flush happens only when a sample arrives, so a window can run longer than ten
             // seconds if events are sparse.
-            if (_lastcnt <= DateTime.Now.AddSeconds(-10))
+            if (_lastFlush <= DateTime.Now.AddSeconds(-10))
             {
-                _lastcnt = DateTime.Now;
+                _lastFlush = DateTime.Now;
                 // The buffer is copied and replaced before the background task starts, so later
                 // sensor events never touch the list being summarised.
                 var lst = _workingaccelerometerList.ToList();
@@ -75,26 +75,26 @@ namespace DormeLia.BLL_Android
         /// Builds one summary record for a window: first sample time, per-axis average, max, min
         /// and population standard deviation.
         /// </summary>
-        private async Task SaveSensorData(List<Accelerometer> _workingaccelerometerList)
+        private async Task SaveSensorData(List<Accelerometer> samples)
         {
             // An empty or null window produces no record and leaves lastmin and lastmax unchanged.
-            if (_workingaccelerometerList == null || _workingaccelerometerList.Count==0)
+            if (samples == null || samples.Count==0)
             { return; }
             var acc = new Accelerometer()
             {
-                StartWindow = _workingaccelerometerList[0].StartWindow,
-                AverageX = _workingaccelerometerList.Average(x => x.AverageX),
-                AverageY = _workingaccelerometerList.Average(y => y.AverageY),
-                AverageZ = _workingaccelerometerList.Average(z => z.AverageZ),
-                MaxX = _workingaccelerometerList.Max(x => x.AverageX),
-                MaxY = _workingaccelerometerList.Max(y => y.AverageY),
-                MaxZ = _workingaccelerometerList.Max(z => z.AverageZ),
-                MinX = _workingaccelerometerList.Min(x => x.AverageX),
-                MinY = _workingaccelerometerList.Min(y => y.AverageY),
-                MinZ = _workingaccelerometerList.Min(z => z.AverageZ),
-                StdDevX = StdDev(_workingaccelerometerList.Select(x => x.AverageX)),
-                StdDevY = StdDev(_workingaccelerometerList.Select(y => y.AverageY)),
-                StdDevZ = StdDev(_workingaccelerometerList.Select(z => z.AverageZ))
+                StartWindow = samples[0].StartWindow,
+                AverageX = samples.Average(x => x.AverageX),
+                AverageY = samples.Average(y => y.AverageY),
+                AverageZ = samples.Average(z => z.AverageZ),
+                MaxX = samples.Max(x => x.AverageX),
+                MaxY = samples.Max(y => y.AverageY),
+                MaxZ = samples.Max(z => z.AverageZ),
+                MinX = samples.Min(x => x.AverageX),
+                MinY = samples.Min(y => y.AverageY),
+                MinZ = samples.Min(z => z.AverageZ),
+                StdDevX = StdDev(samples.Select(x => x.AverageX)),
+                StdDevY = StdDev(samples.Select(y => y.AverageY)),
+                StdDevZ = StdDev(samples.Select(z => z.AverageZ))
             };
             // The record is stored only when the logged-in user has opted in; a null user counts
             // as not opted in.

@@ -13,11 +13,9 @@ namespace DormeLia.BLL_Android
         public static JobInfo.Builder CreateJobBuilderUsingJobId<T>(this Context context, int jobId) where T : JobService
         {
             var jobServiceClass = Class.FromType(typeof(T));
-            var jobService = new ComponentName(context, jobServiceClass);
+            var componentName = new ComponentName(context, jobServiceClass);
 
-            var job = new JobInfo.Builder(jobId, jobService);
-
-            return job;
+            return new JobInfo.Builder(jobId, componentName);
         }
     }
 }

@@ -196,8 +196,7 @@ namespace DormeLia.BLL_Android
             int ID = 28;
             if (IsJobServiceOn(context, ID))
             {
-                bool test = Login.AppUser?.ShowAdminMessage ?? false;
-                if (test)
+                if (Login.AppUser?.ShowAdminMessage ?? false)
                 {
                     ErrorHandler.WriteErrorMessage("JobScheduler Still Scheduled", AppMessagetype.Info, "TrackingStarter", "CreateJobScheduler");
                 }
