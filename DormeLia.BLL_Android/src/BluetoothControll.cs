@@ -44,7 +44,7 @@ namespace DormeLia.BLL_Android
         /// </summary>
         public bool CheckPermission(Activity activity)
         {
-            if ((int)Build.VERSION.SdkInt < 31)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.S)
                 return true;
 
             if (_bluetoothpermissions.All(x => ContextCompat.CheckSelfPermission(activity, x) == Permission.Granted))

@@ -61,8 +61,7 @@ namespace DormeLia.BLL_Android
         // get the hardware manufacturer
         public static string GetManufacturer()
         {
-            var ret = Build.Manufacturer;
-            return ret;
+            return Build.Manufacturer;
         }
 
 
@@ -72,7 +71,7 @@ namespace DormeLia.BLL_Android
 
             var powerManager = context.GetSystemService(global::Android.Content.Context.PowerService) as PowerManager;
 
-            if ((int) Build.VERSION.SdkInt >= 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 // If the PowerManager cannot be obtained the check is skipped and true is
                 // returned.
@@ -94,7 +93,7 @@ namespace DormeLia.BLL_Android
         {
             try
             {
-                if ((int) Build.VERSION.SdkInt >= 23)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
                 {
                     var intent = new Intent();
                     intent.SetAction(Settings.ActionIgnoreBatteryOptimizationSettings);
@@ -120,7 +119,7 @@ namespace DormeLia.BLL_Android
         /// </summary>
         public static BatteryOptimizerState BatteryOptimizerCurrentState()
         {
-            if ((int) Build.VERSION.SdkInt >= 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 var intent = new Intent();
                 intent.SetAction(Settings.ActionIgnoreBatteryOptimizationSettings);
@@ -236,7 +235,7 @@ namespace DormeLia.BLL_Android
         /// </summary>
         public static bool HuaweiOpenStartOptimizerisCallable()
         {
-            if ((int) Build.VERSION.SdkInt < 28)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.P)
             {
                 var intent = new Intent();
                 intent.SetClassName("com.huawei.systemmanager",

@@ -49,7 +49,7 @@ namespace DormeLia.BLL_Android
             global::Android.App.PendingIntent intent = null;
 
             // From API 31 a PendingIntent must declare mutability, so Immutable is added there.
-            if ((int)Build.VERSION.SdkInt >= 31)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.S)
             {
                 // Request code 103 with UpdateCurrent means a new schedule replaces the extras of
                 // any pending one. It shares the same PendingIntent, so the alarm is rescheduled
@@ -99,7 +99,7 @@ namespace DormeLia.BLL_Android
 
         public static ISpanned SetHtml(string html)
         {
-            return HtmlCompat.FromHtml(html, 0);
+            return HtmlCompat.FromHtml(html, HtmlCompat.FromHtmlModeLegacy);
         }
 
         public static void ShowHTMLOkButtonMessage(global::Android.App.Activity currentActivity, string title, string body, System.Action method)
@@ -107,8 +107,8 @@ namespace DormeLia.BLL_Android
             global::Android.App.AlertDialog.Builder alertDiag = new global::Android.App.AlertDialog.Builder(currentActivity);
             alertDiag.SetTitle(title);
             alertDiag.SetCancelable(false);
-            // Flag 0 is legacy HTML mode; the body is rendered as formatted text.
-            alertDiag.SetMessage((Java.Lang.ICharSequence)global::Android.Text.Html.FromHtml(body, 0));
+            // Legacy HTML mode; the body is rendered as formatted text.
+            alertDiag.SetMessage(global::Android.Text.Html.FromHtml(body, global::Android.Text.FromHtmlOptions.ModeLegacy));
             alertDiag.SetPositiveButton("Ok", (senderAlert, args) =>
             {
                 OkButtonPressed = true;

@@ -30,7 +30,7 @@ namespace DormeLia.BLL_Android
             Android.Manifest.Permission.ActivityRecognition
         };
 
-        private static readonly string _activityPs = Android.Manifest.Permission.ActivityRecognition;
+        private static readonly string _activityPermission = Android.Manifest.Permission.ActivityRecognition;
         public int RequestActivityId { get; } = 20;
 
         public void OnSuccess(Object result)
@@ -42,7 +42,7 @@ namespace DormeLia.BLL_Android
         }
         public async System.Threading.Tasks.Task<LocationStateAndroid> CheckMotionPermission(Android.App.Activity activity)
         {
-            if ((int)Build.VERSION.SdkInt < 29)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.Q)
             {
                 // Below API 29 the permission is granted at install, so it is treated like
                 // granted.
@@ -69,7 +69,7 @@ namespace DormeLia.BLL_Android
         /// </summary>
         public static LocationStateAndroid CheckMotionPermission(Android.Content.Context context)
         {
-            if ((int)Build.VERSION.SdkInt < 29)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.Q)
             {
                 return LocationStateAndroid.BackgroundLocationIfNeeded;
             }
@@ -87,7 +87,7 @@ namespace DormeLia.BLL_Android
 
         public async Task RequestMotionActivity(Android.App.Activity activity)
         {
-            if ((int)Build.VERSION.SdkInt < 29)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.Q)
             {
                 return;
             }
@@ -109,7 +109,7 @@ namespace DormeLia.BLL_Android
         {
             // if the permission is not granted
 
-            if (ContextCompat.CheckSelfPermission(activity, _activityPs) != Permission.Granted)
+            if (ContextCompat.CheckSelfPermission(activity, _activityPermission) != Permission.Granted)
             {
                 //check that  the permission is requested at least one time
 
@@ -120,11 +120,11 @@ namespace DormeLia.BLL_Android
                     // After a request, a false rationale means the user blocked further prompts.
                     // Before any request it is also false, which is why the stored flag is checked
                     // first.
-                    var result2 = ActivityCompat.ShouldShowRequestPermissionRationale(activity, _activityPs);
+                    var showRationale = ActivityCompat.ShouldShowRequestPermissionRationale(activity, _activityPermission);
 
                     // if not need request
                     // Deneid, beacause rejected twice
-                    if (result2 == false)
+                    if (showRationale == false)
                         return true;
                 }
             }

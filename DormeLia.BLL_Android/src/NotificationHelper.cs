@@ -85,7 +85,7 @@ namespace DormeLia.BLL_Android
         {
             // Channels exist only from API 26; re-creating an existing channel does not reset
             // settings the user has changed.
-            if ((int) Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 // Create the default NotificationChannel
 
@@ -94,7 +94,7 @@ namespace DormeLia.BLL_Android
                 var defaultChannel = new NotificationChannel(
                     _defaultChannelString, _defaultChannelString, defaultImportance)
                 {
-                    LightColor = (int) Color.ParseColor("#6092BB")
+                    LightColor = Color.ParseColor("#6092BB")
                 };
                 defaultChannel.EnableVibration(true);
                 Manager.CreateNotificationChannel(defaultChannel);
@@ -126,21 +126,21 @@ namespace DormeLia.BLL_Android
                 {
                     intent.AddFlags(ActivityFlags.ClearTop);
 
-                    PendingIntent pendingIntentTest = null;
-                    if ((int)Build.VERSION.SdkInt >= 31)
+                    PendingIntent contentIntent = null;
+                    if (Build.VERSION.SdkInt >= BuildVersionCodes.S)
                     {
                         // Request code 106 with UpdateCurrent makes every notification share one
                         // content PendingIntent.
-                        pendingIntentTest = PendingIntent.GetActivity(this, 106, intent, PendingIntentFlags.Immutable | PendingIntentFlags.UpdateCurrent);
+                        contentIntent = PendingIntent.GetActivity(this, 106, intent, PendingIntentFlags.Immutable | PendingIntentFlags.UpdateCurrent);
                     }
                     else
                     {
-                        pendingIntentTest = PendingIntent.GetActivity(this, 106, intent, PendingIntentFlags.UpdateCurrent);
+                        contentIntent = PendingIntent.GetActivity(this, 106, intent, PendingIntentFlags.UpdateCurrent);
                     }
 
                     // From API 26 importance comes from the channel, so no priority is set on this
                     // path.
-                    if ((int) Build.VERSION.SdkInt >= 26)
+                    if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
                     {
                         var notification = new NotificationCompat.Builder(ApplicationContext, _defaultChannelString)
                             .SetStyle(new NotificationCompat.BigTextStyle().BigText(body))
@@ -148,7 +148,7 @@ namespace DormeLia.BLL_Android
                             .SetSmallIcon(SmallIcon)
                             .SetAutoCancel(true)
                             .SetNumber(1)
-                            .SetContentIntent(pendingIntentTest);
+                            .SetContentIntent(contentIntent);
 
                         Manager.Notify(id, notification.Build());
                     }
@@ -162,7 +162,7 @@ namespace DormeLia.BLL_Android
                             .SetStyle(new NotificationCompat.BigTextStyle().BigText(body))
                             .SetPriority(NotificationCompat.PriorityDefault)
                             .SetNumber(1)
-                            .SetContentIntent(pendingIntentTest);
+                            .SetContentIntent(contentIntent);
 
                         CompatManager.Notify(id, notification.Build());
 
@@ -198,7 +198,7 @@ namespace DormeLia.BLL_Android
         {
             // On API 26 and above the service channel's settings control how the notification is
             // shown.
-            if ((int) Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 return new Notification.Builder(this, _serviceChannelString)
                     .SetContentTitle(AppResourcesLib.ServiceMessageTitle)

@@ -28,7 +28,7 @@ namespace DormeLia.BLL_Android
             // nothing.
             if (_mSensor == null || _mSensorManager == null)
             {
-                _mSensorManager = context.GetSystemService("sensor") as SensorManager;
+                _mSensorManager = context.GetSystemService(Context.SensorService) as SensorManager;
                 _mSensor = _mSensorManager.GetDefaultSensor(SensorType.SignificantMotion);
             }
 

@@ -61,7 +61,7 @@ namespace DormeLia.BLL_Android
                 return _mlocationPendingIntent;
 
             Intent intent = new Intent(context, typeof(DormeLia.BLL_Android.Receiver.LocationUpdatesBroadcastReceiver));
-            intent.SetAction("com.google.android.gms.location.backgroundlocationupdates.action.PROCESS_UPDATES");
+            intent.SetAction(DormeLia.BLL_Android.Receiver.LocationUpdatesBroadcastReceiver.ActionProcessUpdates);
 
             // From Android 12 (API 31) a mutability flag is required. Mutable lets Play Services
             // add the location result to the intent.
@@ -264,7 +264,7 @@ namespace DormeLia.BLL_Android
 
             if (LocRequest == null || LocRequest.Priority != locationParameter.Priority)
             {
-                TrackingService.Priority = (int)locationParameter.Priority;
+                TrackingService.Priority = locationParameter.Priority;
                 changed = true;
             }
 
@@ -529,7 +529,7 @@ namespace DormeLia.BLL_Android
             {
                 Intent trackingServiceIntent = new Intent(context, typeof(Receiver.ForegroundNotificationReceiver));
                 PendingIntent contentIntent = null;
-                if ((int)Build.VERSION.SdkInt >= 31)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.S)
                 {
                     contentIntent = PendingIntent.GetBroadcast(context, 1, trackingServiceIntent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Mutable);
                 }
@@ -537,9 +537,9 @@ namespace DormeLia.BLL_Android
                 {
                     contentIntent = PendingIntent.GetBroadcast(context, 1, trackingServiceIntent, PendingIntentFlags.UpdateCurrent);
                 }
-                NotificationHelper noti = new NotificationHelper(context);
-                var notifi = noti.BuildNotificationForForegroundService(context, contentIntent);
-                StartForeground(SERVICE_RUNNING_NOTIFICATION_ID, notifi);
+                NotificationHelper notificationHelper = new NotificationHelper(context);
+                var notification = notificationHelper.BuildNotificationForForegroundService(context, contentIntent);
+                StartForeground(SERVICE_RUNNING_NOTIFICATION_ID, notification);
             }
         }
 
@@ -675,14 +675,6 @@ namespace DormeLia.BLL_Android
         {
             var geoP = new GeoPoint { UserId = Login.AppUser?.Id ?? 0, DeviceId = (Login.AppUser?.UserDevice?.DeviceId)??DormeLia.BLL_Track.Helper.GetDeviceId() };
 
-            geoP.Longitude = loc.Longitude;
-            geoP.Latitude = loc.Latitude;
-            geoP.GeoDate = Helper.FromUnixTime(loc.Time);
-            geoP.HorizontalAccuracy = loc.Accuracy;
-            geoP.Speed = loc.Speed;
-            geoP.Altitude = loc.Altitude;
-            geoP.UserId = Login.AppUser?.Id ?? 0;
-            geoP.DeviceId = (Login.AppUser?.UserDevice?.DeviceId)??DormeLia.BLL_Track.Helper.GetDeviceId();
             geoP.Longitude = loc.Longitude;
             geoP.Latitude = loc.Latitude;
             geoP.GeoDate = Helper.FromUnixTime(loc.Time);
@@ -904,10 +896,10 @@ namespace DormeLia.BLL_Android
                 await CalculateCurrentBeacons(latitude, longitude, BeaconScanningRegions, BeaconMg, false);
                 // Scan periods are pushed to the manager only when they changed, since
                 // UpdateScanPeriods restarts scanning.
-                if (BeaconMg.BackgroundScanPeriod != (long)BackgroundScan || BeaconMg.BackgroundBetweenScanPeriod != (long)BackgroundBreak)
+                if (BeaconMg.BackgroundScanPeriod != BackgroundScan || BeaconMg.BackgroundBetweenScanPeriod != BackgroundBreak)
                 {
-                    BeaconMg.BackgroundScanPeriod = (long)BackgroundScan;
-                    BeaconMg.BackgroundBetweenScanPeriod = (long)BackgroundBreak;
+                    BeaconMg.BackgroundScanPeriod = BackgroundScan;
+                    BeaconMg.BackgroundBetweenScanPeriod = BackgroundBreak;
                     BeaconMg.UpdateScanPeriods();
                 }
                 return true;
@@ -935,10 +927,10 @@ namespace DormeLia.BLL_Android
                 // the previous fetch. The ranging callbacks write under the same lock.
                 lock (_lockobject)
                 {
-                    if (_rangedBeacons.TryGetValue(regionid.ToString(), out rangedBeacons))
+                    if (_rangedBeacons.TryGetValue(regionid, out rangedBeacons))
                     {
                         var rangedBeaconsList = rangedBeacons.ToList();
-                        _rangedBeacons.Remove(regionid.ToString());
+                        _rangedBeacons.Remove(regionid);
                         return rangedBeaconsList;
                     }
                 }

@@ -33,6 +33,7 @@ namespace AndroidX.Core.Text
 {
     public static class HtmlCompat
     {
+        public const int FromHtmlModeLegacy = 0;
         public static Android.Text.ISpanned FromHtml(string source, int flags) => Android.Text.Html.FromHtml(source, (Android.Text.FromHtmlOptions)flags);
     }
 }
