@@ -165,11 +165,11 @@ namespace DormeLia.BLL_APIServices
 
                     try
                     {
-                        using (HttpClient client2 = await CreateHttpClient(login.Username, login.Password))
+                        using (HttpClient retryClient = await CreateHttpClient(login.Username, login.Password))
                         {
                             // The retry posts the same content instance that was sent in the first
                             // request.
-                            response = await client2.PostAsync(apimethod, content);
+                            response = await retryClient.PostAsync(apimethod, content);
 
                             // If failed
                             if (response.StatusCode != HttpStatusCode.OK) return null;
@@ -252,11 +252,11 @@ namespace DormeLia.BLL_APIServices
 
                     try
                     {
-                        using (HttpClient client2 = await CreateHttpClient(username, password))
+                        using (HttpClient retryClient = await CreateHttpClient(username, password))
                         {
-                            // Disposing client2 does not dispose the response, so reading its
+                            // Disposing retryClient does not dispose the response, so reading its
                             // content below still works.
-                            response = await client2.PostAsync(apimethod, content);
+                            response = await retryClient.PostAsync(apimethod, content);
                         }
                     }
                     catch (Exception e)
@@ -296,11 +296,11 @@ namespace DormeLia.BLL_APIServices
 
                     try
                     {
-                        using (HttpClient client2 = await CreateHttpClient(username, password))
+                        using (HttpClient retryClient = await CreateHttpClient(username, password))
                         {
-                            // Disposing client2 does not dispose the response, so reading its
+                            // Disposing retryClient does not dispose the response, so reading its
                             // content below still works.
-                            response = await client2.PostAsync(apimethod, content);
+                            response = await retryClient.PostAsync(apimethod, content);
                         }
                     }
                     catch (Exception e)
