@@ -20,16 +20,16 @@ namespace DormeLia.BLL_Track
         /// </summary>
         public static async Task<string> GetTextStringAsync(string id, string language)
         {
-            var tx = await DbHandler.GetAppStringAsync(id, language);
-            if (tx != null && !string.IsNullOrEmpty(tx.Text))
+            var appString = await DbHandler.GetAppStringAsync(id, language);
+            if (appString != null && !string.IsNullOrEmpty(appString.Text))
             {
-                return tx.Text;
+                return appString.Text;
             }
             language = "de";
-            tx = await DbHandler.GetAppStringAsync(id, language);
-            if (tx != null && !string.IsNullOrEmpty(tx.Text))
+            appString = await DbHandler.GetAppStringAsync(id, language);
+            if (appString != null && !string.IsNullOrEmpty(appString.Text))
             {
-                return tx.Text;
+                return appString.Text;
             }
             return null;
         }

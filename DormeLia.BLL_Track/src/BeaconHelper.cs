@@ -164,9 +164,9 @@ namespace DormeLia.BLL_Track
         {
             try
             {
-                if (ping is BeaconPing objping)
+                if (ping is BeaconPing beaconPing)
                 {
-                    await DbHandler.InsertAsync(objping, true);
+                    await DbHandler.InsertAsync(beaconPing, true);
                 }
             }
             catch (Exception ex)

@@ -556,8 +556,8 @@ namespace DormeLia.BLL_Track
         {
             try
             {
-                var regions = await _dbCon.Table<ReferenceDate>().ToListAsync();
-                return regions;
+                var referenceDays = await _dbCon.Table<ReferenceDate>().ToListAsync();
+                return referenceDays;
             }
             catch (Exception ex)
             {
@@ -591,8 +591,8 @@ namespace DormeLia.BLL_Track
         {
             try
             {
-                var activity = await _dbCon.Table<LocationParameter>().Where(x => x.Activity == id).FirstOrDefaultAsync();
-                return activity;
+                var parameter = await _dbCon.Table<LocationParameter>().Where(x => x.Activity == id).FirstOrDefaultAsync();
+                return parameter;
             }
             catch (Exception ex)
             {
@@ -605,8 +605,8 @@ namespace DormeLia.BLL_Track
         {
             try
             {
-                var activity = await _dbCon.Table<LocationParameter>().ToListAsync();
-                return activity;
+                var parameters = await _dbCon.Table<LocationParameter>().ToListAsync();
+                return parameters;
             }
             catch (Exception ex)
             {
@@ -672,8 +672,7 @@ namespace DormeLia.BLL_Track
         {
             try
             {
-                // Points come back oldest first by GeoDate, which is the order the Take overload
-                // relies on.
+                // Points come back oldest first by GeoDate.
                 var geoPoints = await _dbCon.Table<GeoPoint>().OrderBy(x => x.GeoDate).ToListAsync();
                 return geoPoints;
             }
@@ -726,8 +725,8 @@ namespace DormeLia.BLL_Track
             {
                 // Messages are read by Id, so a batch followed by DeleteAppMessageInfos(maxId)
                 // removes what was read.
-                var geoPoints = await _dbCon.Table<AppMessageInfo>().OrderBy(x => x.Id).Take(take).ToListAsync();
-                return geoPoints;
+                var appMessages = await _dbCon.Table<AppMessageInfo>().OrderBy(x => x.Id).Take(take).ToListAsync();
+                return appMessages;
             }
             catch (SQLiteException sqlEx)
             {
@@ -750,8 +749,8 @@ namespace DormeLia.BLL_Track
             try
             {
                 // The first pings by Id, capped at take rows.
-                var geoPoints = await _dbCon.Table<GeofencePing>().OrderBy(x => x.Id).Take(take).ToListAsync();
-                return geoPoints;
+                var geofencePings = await _dbCon.Table<GeofencePing>().OrderBy(x => x.Id).Take(take).ToListAsync();
+                return geofencePings;
             }
             catch (SQLiteException sqlEx)
             {
@@ -774,8 +773,8 @@ namespace DormeLia.BLL_Track
             try
             {
                 // The first pings by Id, capped at take rows.
-                var geoPoints = await _dbCon.Table<BeaconPing>().OrderBy(x => x.Id).Take(take).ToListAsync();
-                return geoPoints;
+                var beaconPings = await _dbCon.Table<BeaconPing>().OrderBy(x => x.Id).Take(take).ToListAsync();
+                return beaconPings;
             }
             catch (SQLiteException sqlEx)
             {
@@ -798,8 +797,8 @@ namespace DormeLia.BLL_Track
             try
             {
                 // The first activities by Id, capped at take rows.
-                var geoPoints = await _dbCon.Table<MotionActivity>().OrderBy(x => x.Id).Take(take).ToListAsync();
-                return geoPoints;
+                var motionActivities = await _dbCon.Table<MotionActivity>().OrderBy(x => x.Id).Take(take).ToListAsync();
+                return motionActivities;
             }
             catch (SQLiteException sqlEx)
             {
@@ -821,8 +820,8 @@ namespace DormeLia.BLL_Track
         {
             try
             {
-                var geoPoints = await _dbCon.Table<MotionActivity>().OrderBy(x => x.ActivityDate).ToListAsync();
-                return geoPoints;
+                var motionActivities = await _dbCon.Table<MotionActivity>().OrderBy(x => x.ActivityDate).ToListAsync();
+                return motionActivities;
             }
             catch (SQLiteException sqlEx)
             {
@@ -989,8 +988,8 @@ namespace DormeLia.BLL_Track
             {
                 // The lookup needs both id and language to match. It returns null when there is no
                 // translation for that language.
-                var geoPoints = await _dbCon.Table<AppString>().Where(x=>x.Id == id && x.Language == language).FirstOrDefaultAsync();
-                return geoPoints;
+                var appString = await _dbCon.Table<AppString>().Where(x=>x.Id == id && x.Language == language).FirstOrDefaultAsync();
+                return appString;
             }
             catch (SQLiteException sqlEx)
             {
@@ -1015,8 +1014,8 @@ namespace DormeLia.BLL_Track
         {
             try
             {
-                var regions = await _dbCon.Table<AppString>().ToListAsync();
-                return regions;
+                var appStrings = await _dbCon.Table<AppString>().ToListAsync();
+                return appStrings;
             }
             catch (SQLiteException sqlEx)
             {
@@ -1084,8 +1083,8 @@ namespace DormeLia.BLL_Track
         {
             try
             {
-                var regions = await _dbCon.Table<DailyPoint>().ToListAsync();
-                return regions;
+                var dailyPoints = await _dbCon.Table<DailyPoint>().ToListAsync();
+                return dailyPoints;
             }
             catch (SQLiteException sqlEx)
             {
@@ -1150,8 +1149,8 @@ namespace DormeLia.BLL_Track
         {
             try
             {
-                var geoPoints = await _dbCon.Table<DailyValue>().ToListAsync();
-                return geoPoints;
+                var dailyValues = await _dbCon.Table<DailyValue>().ToListAsync();
+                return dailyValues;
             }
             catch (SQLiteException sqlEx)
             {
@@ -1219,8 +1218,8 @@ namespace DormeLia.BLL_Track
             {
                 // Rows are ordered by Id, which is insertion order, like the other batch reads.
                 // The log tag below says GetMotionActivityAsync.
-                var geoPoints = await _dbCon.Table<Accelerometer>().OrderBy(x => x.Id).Take(take).ToListAsync();
-                return geoPoints;
+                var accelerometers = await _dbCon.Table<Accelerometer>().OrderBy(x => x.Id).Take(take).ToListAsync();
+                return accelerometers;
             }
             catch (SQLiteException sqlEx)
             {
