@@ -230,8 +230,7 @@ namespace DormeLia.BLL_Track
                 // A failure here is reported as NONETWORK, whatever the real cause, so callers see
                 // the same state as no connectivity.
                 SentrySdk.CaptureException(ex);
-                string error = ErrorHandler.CreateErrorString(ex);
-                ErrorHandler.WriteErrorMessage(error, AppMessagetype.ISSUE, "ApiHandler", nameof(HandleRequest));
+                ErrorHandler.WriteErrorMessage(ErrorHandler.CreateErrorString(ex), AppMessagetype.ISSUE, "ApiHandler", nameof(HandleRequest));
                 user.Login = LoginState.NONETWORK;
                 user.BeaconPingUploadSuccess = false;
                 user.GeoPointUploadSuccess = false;
@@ -254,14 +253,14 @@ namespace DormeLia.BLL_Track
                     Username = user?.Username,
                     Password = user?.Password,
                     UserDevice = user?.UserDevice,
-                    ProjectState = user?.ProjectState ?? 0,
+                    ProjectState = user?.ProjectState ?? ProjectStep.OnBoarding,
                     DataProtectAgrreement = user?.DataProtectAgrreement ?? false,
                     InstructionFinished = user?.InstructionFinished ?? false,
                     Verification = user?.Verification ?? false,
                     FinishParticipation = user?.FinishParticipation ?? false,
                     FinishParticipationText = user?.FinishParticipationText,
                     DeviceLanguage = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName,
-                    CurrentReferenceDay = user?.CurrentReferenceDay ?? null
+                    CurrentReferenceDay = user?.CurrentReferenceDay
                 };
 
                 // The app version is written into the caller's UserDevice object itself, not into
@@ -323,8 +322,7 @@ namespace DormeLia.BLL_Track
             catch (Exception ex)
             {
                 SentrySdk.CaptureException(ex);
-                string error = ErrorHandler.CreateErrorString(ex);
-                ErrorHandler.WriteErrorMessage(error, AppMessagetype.ISSUE, "ApiHandler", nameof(CreateApiInterface));
+                ErrorHandler.WriteErrorMessage(ErrorHandler.CreateErrorString(ex), AppMessagetype.ISSUE, "ApiHandler", nameof(CreateApiInterface));
                 throw;
             }
         }
@@ -554,20 +552,20 @@ namespace DormeLia.BLL_Track
         {
             // AppJobInfo is kept as a single row with Id 1. InsertOrReplace creates it on the
             // first successful upload.
-            var Info = await DbHandler.GetAppJobInfoAsync();
+            var info = await DbHandler.GetAppJobInfoAsync();
 
-            if (Info == null)
+            if (info == null)
             {
-                Info = new AppJobInfo();
-                Info.Id = 1;
+                info = new AppJobInfo();
+                info.Id = 1;
             }
 
             // LastLogin is not persisted here, so after a restart it falls back to the default in
             // UploadValidation.
-            Info.LastFullUploadDate = LastFullUpload;
-            Info.LastUploadDate = LastUpload;
+            info.LastFullUploadDate = LastFullUpload;
+            info.LastUploadDate = LastUpload;
 
-            await DbHandler.InsertOrReplaceAsync(Info);
+            await DbHandler.InsertOrReplaceAsync(info);
         }
 
         public static async Task<bool> SupportRequestAsync(ISupportFormular support)
@@ -612,14 +610,14 @@ namespace DormeLia.BLL_Track
             }
         }
 
-        private static async Task RemoveAcceleroemeter(IEnumerable<Accelerometer> acceler)
+        private static async Task RemoveAcceleroemeter(IEnumerable<Accelerometer> accelerometers)
         {
-            if (acceler == null || !acceler.Any())
+            if (accelerometers == null || !accelerometers.Any())
             {
                 return;
             }
 
-            var maxid = acceler.Max(x => x.Id);
+            var maxid = accelerometers.Max(x => x.Id);
 
             await DbHandler.DeleteAccelerometer(maxid);
         }

@@ -35,8 +35,6 @@ namespace DormeLia.BLL_Track
             IAppMessageInfo msg = new AppMessageInfo();
             try
             {
-                msg = new AppMessageInfo();
-
                 //Get User and Device info
                 if (Login.AppUser == null || Login.AppUser.UserDevice == null || Login.AppUser.Id == 0)
                 {
@@ -85,8 +83,6 @@ namespace DormeLia.BLL_Track
             IAppMessageInfo msg = new AppMessageInfo();
             try
             {
-                msg = new AppMessageInfo();
-
                 //Get User and Device info
                 if (Login.AppUser == null || Login.AppUser.UserDevice == null || Login.AppUser.Id == 0)
                 {
@@ -128,7 +124,7 @@ namespace DormeLia.BLL_Track
         {
             try
             {
-                await DbHandler.InsertAsync((msg as AppMessageInfo), false);
+                await DbHandler.InsertAsync(msg as AppMessageInfo, false);
             }
             catch (Exception ex)
             {
@@ -141,7 +137,7 @@ namespace DormeLia.BLL_Track
             try
             {
                 // A failed cast to AppMessageInfo adds null to the list rather than throwing.
-                SyncList.Add((msg as AppMessageInfo));
+                SyncList.Add(msg as AppMessageInfo);
             }
             catch (Exception ex)
             {

@@ -53,7 +53,7 @@ namespace DormeLia.BLL_Track
                     }
                 case ProjectStep.ActivityCheckSuitable:
                     {
-                        if (!user.CurrentReferenceDay. HasValue)
+                        if (!user.CurrentReferenceDay.HasValue)
                         {
                             return SetNewReferenceDay(user, true);
                         }

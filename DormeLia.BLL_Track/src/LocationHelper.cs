@@ -231,14 +231,13 @@ namespace DormeLia.BLL_Track
         public static async Task GeofenceEnterExit(IGeofencePing ping, int? zoneStay)
         {
             //Set GeoPing
-            if (ping is GeofencePing m)
-                await DbHandler.InsertAsync(m, true);
+            if (ping is GeofencePing geofencePing)
+                await DbHandler.InsertAsync(geofencePing, true);
         }
         private static async void AddGeofenceToGeoPoint(IGeofencePing ping, LookupPair lk)
         {
             //Set GeoPoint
-            GeoPoint geo;
-            geo = new GeoPoint()
+            var geo = new GeoPoint()
             {
                 UserId = Login.AppUser?.Id ?? 0
                 , DeviceId = Login.AppUser?.UserDevice?.DeviceId ?? Helper.GetDeviceId()
@@ -251,20 +250,6 @@ namespace DormeLia.BLL_Track
                 , Course = null
                 , InputSource = GeoSource.Geofence
             };
-
-            IGeoPoint igeo = geo;
-            // Repeats the values set by the initializer above through the interface; the stored
-            // point is the same object.
-            igeo.UserId = Login.AppUser?.Id ?? 0;
-            igeo.DeviceId = Login.AppUser?.UserDevice?.DeviceId ?? Helper.GetDeviceId();
-            igeo.Longitude = lk.Longitude;
-            igeo.Latitude = lk.Latitude;
-            igeo.GeoDate = ping.PingDate;
-            igeo.HorizontalAccuracy = ping.Accuracy;
-            igeo.Speed = null;
-            igeo.Altitude = null;
-            igeo.Course = null;
-            igeo.InputSource = GeoSource.Geofence;
 
             await GeoPointUpdate(geo);
         }
