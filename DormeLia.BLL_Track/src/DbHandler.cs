@@ -1170,11 +1170,11 @@ namespace DormeLia.BLL_Track
             }
         }
 
-        public static async Task DeleteDailyValue(DateTime id)
+        public static async Task DeleteDailyValue(DateTime date)
         {
             try
             {
-                await _dbCon.DeleteDailyValue(id);
+                await _dbCon.DeleteDailyValue(date);
             }
             catch (SQLiteException sqlEx)
             {
