@@ -3,7 +3,6 @@ using DormeLia.Common.Interface;
 using System.Collections.Generic;
 using DormeLia.Common.Resources;
 using SQLite;
-using DormeLia.Common.Model;
 
 namespace DormeLia.Common.Model
 {
@@ -45,11 +44,11 @@ namespace DormeLia.Common.Model
         /// Heading defaults apply only to new instances; values copied from another user replace
         /// them, including with null.
         /// </summary>
-        public double? HeadingFilter { get; set; } = 45f;
-        public double? HeadingFilterWalking { get; set; } = 60f;
-        public double? HeadingDelaySecondsAutomotive { get; set; } = 10f;
-        public double? HeadingDelaySecondsGeneral { get; set; } = 20f;
-        public double? HeadingDelaySecondsWalking { get; set; } = 30f;
+        public double? HeadingFilter { get; set; } = 45;
+        public double? HeadingFilterWalking { get; set; } = 60;
+        public double? HeadingDelaySecondsAutomotive { get; set; } = 10;
+        public double? HeadingDelaySecondsGeneral { get; set; } = 20;
+        public double? HeadingDelaySecondsWalking { get; set; } = 30;
         public MotionActivityState TrackMotionActivityState { get; set; }
         [Ignore]
         public IDevice UserDevice { get; set; }

@@ -1,5 +1,4 @@
 using DormeLia.Common.Interface;
-using DormeLia.Common.Model;
 using System;
 using System.Collections.Generic;
 
