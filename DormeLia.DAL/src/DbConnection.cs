@@ -58,12 +58,12 @@ namespace DormeLia.DAL
             if (device == null) 
                 return;
 
-            var existingDevices = await Table<Device>().FirstOrDefaultAsync();
-            if(existingDevices != null)
+            var existingDevice = await Table<Device>().FirstOrDefaultAsync();
+            if(existingDevice != null)
             {
                 // Reuses the stored device's Id so the update overwrites that row, keeping a
                 // single device record.
-                device.Id = existingDevices.Id;
+                device.Id = existingDevice.Id;
                 await UpdateAsync(device);
             }
             else
@@ -151,9 +151,9 @@ namespace DormeLia.DAL
             await ExecuteAsync("Delete from DailyValue where Date <= ?", date);
         }
         
-        public async Task DeleteDailyValue(DateTime id)
+        public async Task DeleteDailyValue(DateTime date)
         {
-            await ExecuteAsync("Delete from DailyValue where Date = ?", id);
+            await ExecuteAsync("Delete from DailyValue where Date = ?", date);
         }
     }
 }
