@@ -23,8 +23,8 @@ using Location = Android.Locations.Location;
 namespace DormeLia.Tests
 {
     /// <summary>
-    /// The background jobs of the tracking part (003) on the Android stand-in: what the phone
-    /// delivers goes through 003's own services and receivers into the app's database.
+    /// The background jobs of the tracking part (DormeLia.BLL_Android) on the Android stand-in:
+    /// what the phone delivers goes through its own services and receivers into the app's database.
     /// </summary>
     public class AndroidTests
     {

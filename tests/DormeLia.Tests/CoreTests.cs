@@ -14,8 +14,8 @@ using Xunit;
 namespace DormeLia.Tests
 {
     /// <summary>
-    /// One test per job of the core parts (006, 007, 004, 005), through their own code on the
-    /// app's database in the shared test data folder.
+    /// One test per job of the core parts (DormeLia.Common, .DAL, .BLL_APIServices, .BLL_Track),
+    /// through their own code on the app's database in the shared test data folder.
     /// </summary>
     public class CoreTests
     {

@@ -12,9 +12,9 @@ using Xunit;
 namespace DormeLia.Tests
 {
     /// <summary>
-    /// The pages no phone run reaches (those of iOS), in the Forms app (001) on the headless
-    /// Forms platform with 002's own platform services, started as MainActivity starts it:
-    /// Forms.Init, then LoadApplication(new App()).
+    /// The pages no phone run reaches (those of iOS), in the Forms app (DormeLia) on the headless
+    /// Forms platform with DormeLia.Droid's own platform services, started as MainActivity starts
+    /// it: Forms.Init, then LoadApplication(new App()).
     /// </summary>
     public class FormsTests
     {
@@ -35,7 +35,7 @@ namespace DormeLia.Tests
         [Fact]
         public async Task IosPages_OpenWithTheirXamlAndResources()
         {
-            // 002 registers its platform services with Forms.
+            // DormeLia.Droid registers its platform services with Forms.
             Assert.NotNull(typeof(DormeLia.Droid.MainActivity).Assembly);
             await MainTracker.InitAsync(TestApp.DataFolder);
             var activity = new HostActivity();
